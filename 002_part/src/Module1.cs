@@ -1,0 +1,1462 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.CompilerServices;
+using System.Security.Permissions;
+
+internal partial class Module1 
+{
+  [FixedAddressValueType]
+  internal static int ExitGuardFlag;
+  [FixedAddressValueType]
+  internal static b.Progress.State UnloadState;
+  [FixedAddressValueType]
+  internal static bool ModuleLoaded;
+  [FixedAddressValueType]
+  internal static b.Progress.State InitState;
+  [FixedAddressValueType]
+  internal static int ExitRegistered;
+  [FixedAddressValueType]
+  internal static b.Progress.State ExitState;
+  [FixedAddressValueType]
+  internal static b.Progress.State RegistrationState;
+
+  [FixedAddressValueType]
+  internal static uint __exit_list_size_app_domain;
+  [FixedAddressValueType]
+  internal static GcHandleSlot GcHandleSlot;
+
+  [FixedAddressValueType]
+  internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+  [FixedAddressValueType]
+  internal static unsafe delegate*<void>* __onexitend_app_domain;
+  
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void XHeapFree(XHeap* p0,void* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe StdStringBase* StdStringCopy(StdStringBase* p0,StdStringBase* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void StdStringDestroy(StdStringBase* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe sbyte* StdStringCStr(StdStringBase* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe NativeValueOps* NativeValueOpsCopy(NativeValueOps* p0,NativeValueOps* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe NativeRefOps* NativeRefOpsCopy(NativeRefOps* p0,NativeRefOps* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe std.exception* StdExceptionCopy(std.exception* p0,std.exception* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void StdExceptionDestroy(std.exception* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* DllDescGetProc(DllDesc* p0,sbyte* p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [return:MarshalAs(UnmanagedType.U1)]
+  public extern static unsafe bool DllDescIsLoaded(DllDesc* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe sbyte* lstrcpyA(sbyte* p0,sbyte* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static DskTimeStamp julianDayTime(int p0,int p1,int p2,int p3,int p4,int p5,int p6);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int paramCreateJadeString(DskParam* p0,sbyte* p1,uint p2,uint p3,byte p4);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void josDateTimeToGregorian(DskTimeStamp* p0,int* p1,int* p2,int* p3,int* p4,int* p5,int* p6,int* p7,int* p8);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [return:MarshalAs(UnmanagedType.U1)]
+  public extern static unsafe bool jomDecimalFromString(sbyte* p0,DskDecimal* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe DllDesc* DllDescConstruct(DllDesc* p0,sbyte* p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void DllDescDestroy(DllDesc* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe JomLog* JomLogConstruct(JomLog* p0,sbyte* p1,sbyte* p2,[MarshalAs(UnmanagedType.U1)]  bool p3,[MarshalAs(UnmanagedType.U1)]  bool p4);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void JomLogDestroy(JomLog* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [return:MarshalAs(UnmanagedType.U1)]
+  public extern static unsafe bool jomDecimalToString(DskDecimal* p0,sbyte* p1,uint p2,uint p3);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void josAssertFail(sbyte* p0,sbyte* p1,sbyte* p2,sbyte* p3,int p4);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int lstrlenA(sbyte* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* XHeapAllocate(XHeap* p0,uint p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe HWND__* SetParent(HWND__* p0,HWND__* p1);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int SetWindowLongA(HWND__* p0,int p1,int p2);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int GetWindowLongA(HWND__* p0,int p1);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int SetWindowPos(HWND__* p0,HWND__* p1,int p2,int p3,int p4,int p5,uint p6);
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int ShowWindow(HWND__* p0,int p1);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe XHeap* XHeapConstruct(XHeap* p0,sbyte* p1,uint p2,uint p3,uint p4);
+
+  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void XHeapDestroy(XHeap* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* memcpy(void* p0,void* p1,uint p2);
+
+  [System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
+  public extern static unsafe void * _getFiberPtrId ();
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void _amsg_exit (int p0);
+
+  [System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
+  public extern static  void __security_init_cookie ();
+
+  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void Sleep (uint p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void ThrowModuleLoadException (String p0,Exception p1);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void ThrowModuleLoadException (String p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void RaiseModuleLoadError ();
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void ThrowNestedModuleLoadException (Exception p0,Exception p1);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void RegisterModuleUninitializer (EventHandler p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void _cexit ();
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static  void terminate ();
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* _encode_pointer (void* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* _decode_pointer (void* p0);
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe void* _encoded_null ();
+
+  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  public extern static unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+  internal static unsafe sbyte* GetLogicErrorMessage(@std.logic_error* e)
+  {
+    // The message string object sits 12 bytes into the exception object. This assumes the 32-bit
+    // native layout.
+    var message = StdStringCStr((StdStringBase*)((nint)e + 12));
+    return message;
+  }
+
+  internal static unsafe sbyte* GetRuntimeErrorMessage(@std.runtime_error* e)
+  {
+    var message = StdStringCStr((StdStringBase*)((nint)e + 12));
+    return message;
+  }
+
+  /// <summary>
+  /// The parameter block layout is: a 16-bit type code at offset 0, the usage byte at 2, and the
+  /// value from offset 8. Type code 7 marks a boolean, stored as a single byte, 1 or 0.
+  /// </summary>
+  internal static unsafe int paramSetBoolean(ShortDskParam* param, [MarshalAs(UnmanagedType.U1)] bool value, byte usage)
+  {
+    *(short*)param = (short)7;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    int flag;
+    if (value)
+    {
+      flag = 1;
+    }
+    else
+    {
+      flag = 0;
+    }
+    *(sbyte*)((nint)param + 8) = (sbyte)flag;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Type code 1 marks a C string. Only the pointer is stored, as 32 bits, so the caller has to
+  /// keep the string alive while the block is in use.
+  /// </summary>
+  internal static unsafe int paramSetCString(ShortDskParam* param, sbyte* pValue, byte usage)
+  {
+    *(short*)param = (short)1;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)pValue;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetInteger(ShortDskParam* param, int value, byte usage)
+  {
+    *(short*)param = (short)4;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = value;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// The unsigned value is stored bit for bit, so for example 4294967295 reads back as -1 through
+  /// paramGetInteger.
+  /// </summary>
+  internal static unsafe int paramSetInteger(ShortDskParam* param, uint value, byte usage)
+  {
+    *(short*)param = (short)4;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)value;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Type code 30 marks a parameter list. The count is at offset 8 and the 4-byte entry pointers
+  /// start at 16. Index is 1-based: index 1 writes offset 16 and index 3 writes offset 24. Index 0
+  /// would write below the list.
+  /// </summary>
+  internal static unsafe int paramSetParameter(DskParam* param, ushort index, DskParam* pValue, byte usage)
+  {
+    *(short*)param = (short)30;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(ushort*)((nint)param + 8) = index;
+    *(int*)((nint)param + 16 + (int)(index - (ushort)1) * 4) = (int)pValue;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Builds a two-entry list: the count is 2, and p1 and p2 go to offsets 16 and 20.
+  /// </summary>
+  internal static unsafe int paramSetParamList(DskParam* param, ShortDskParam* p1, ShortDskParam* p2, byte usage)
+  {
+    *(short*)param = (short)30;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(short*)((nint)param + 8) = (short)2;
+    *(int*)((nint)param + 16) = (int)p1;
+    *(int*)((nint)param + 20) = (int)p2;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetHandle(ShortDskParam* param, void* value, byte usage)
+  {
+    *(short*)param = (short)29;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)value;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Bit 0 of t decides whether the memory is freed after nu() runs. Either way the original
+  /// pointer is returned, even when it now refers to freed memory.
+  /// </summary>
+  internal static unsafe void* DestroyAndFree(HeapBlock* e, uint t)
+  {
+    nu(e);
+    if (((t & 1u) != 0u))
+    {
+      @delete((void*)e);
+    }
+    void* v = (void*)e;
+    return v;
+  }
+
+  internal static unsafe sbyte* intlStrcpy(sbyte* str1, sbyte* str2)
+  {
+    sbyte* v = lstrcpyA(str1, str2);
+    return v;
+  }
+
+  internal static unsafe int paramSetBoolean(DskParam* param, [MarshalAs(UnmanagedType.U1)] bool value, byte usage)
+  {
+    *(short*)param = (short)7;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    int flag;
+    if (value)
+    {
+      flag = 1;
+    }
+    else
+    {
+      flag = 0;
+    }
+    *(sbyte*)((nint)param + 8) = (sbyte)flag;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetByte(DskParam* param, byte value, byte usage)
+  {
+    *(short*)param = 52;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(sbyte*)((nint)param + 8) = (sbyte)value;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetCharacter(DskParam* param, sbyte value, byte usage)
+  {
+    *(short*)param = (short)6;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(sbyte*)((nint)param + 8) = value;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetInteger(DskParam* param, int value, byte usage)
+  {
+    *(short*)param = (short)4;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)value;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetInteger64(DskParam* param, long value, byte usage)
+  {
+    *(short*)param = (short)42;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(long*)((nint)param + 8) = value;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetReal(DskParam* param, double value, byte usage)
+  {
+    *(short*)param = (short)21;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(double*)((nint)param + 8) = value;
+    int result = 0;
+    return result;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool isTrue(sbyte value)
+  {
+    int flag;
+    if (value != 0)
+    {
+      flag = 1;
+    }
+    else
+    {
+      flag = 0;
+    }
+    bool result = (byte)flag != 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Reads the 32-bit field at byte offset 92 of the version structure.
+  /// </summary>
+  internal static unsafe int ReadModuleVersionField(JModuleVersion* e)
+  {
+    int field = *(int*)((nint)e + 92);
+    return field;
+  }
+
+  /// <summary>
+  /// Gives a true result for identical types, and otherwise only for primitive pairs: byte from
+  /// sbyte, Int32 from Int16, UInt16 or UInt32, Int64 from UInt64, and Double from Single.
+  /// </summary>
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool CanConvertFrom(Type type1, Type type2)
+  {
+    var code1 = System.Type.GetTypeCode(type1);
+    bool result;
+    if ((object)type1 == (object)type2)
+    {
+      result = true;
+    }
+    else
+    {
+      bool bothPrimitive;
+      if (type1.IsPrimitive)
+      {
+        bothPrimitive = type2.IsPrimitive;
+      }
+      else
+      {
+        bothPrimitive = false;
+      }
+      if (!(bothPrimitive))
+      {
+        result = false;
+      }
+      else
+      {
+        var code2 = System.Type.GetTypeCode(type2);
+        if ((TypeCode)code1 == (TypeCode)code2)
+        {
+          result = true;
+        }
+        else if ((TypeCode)code1 == (TypeCode)TypeCode.Byte)
+        {
+          if ((TypeCode)code2 == (TypeCode)TypeCode.SByte)
+          {
+            result = true;
+          }
+          else
+          {
+            result = false;
+          }
+        }
+        else if ((TypeCode)code1 == (TypeCode)TypeCode.Int32)
+        {
+          // TypeCode values 7 and 8 are Int16 and UInt16. Codes below 7 are rejected; above 8,
+          // only UInt32 (10) is accepted, which means Int32 itself (9) is never reached here
+          // because equal codes returned true earlier.
+          if ((byte)code2 < 7u)
+          {
+            result = false;
+          }
+          else if ((byte)code2 > 8u)
+          {
+            if ((TypeCode)code2 == (TypeCode)TypeCode.UInt32)
+            {
+              result = true;
+            }
+            else
+            {
+              result = false;
+            }
+          }
+          else
+          {
+            result = true;
+          }
+        }
+        else if ((TypeCode)code1 == (TypeCode)TypeCode.Int64)
+        {
+          if ((TypeCode)code2 == (TypeCode)TypeCode.UInt64)
+          {
+            result = true;
+          }
+          else
+          {
+            result = false;
+          }
+        }
+        else if ((TypeCode)code1 == (TypeCode)TypeCode.Double)
+        {
+          if ((TypeCode)code2 == (TypeCode)TypeCode.Single)
+          {
+            result = true;
+          }
+          else
+          {
+            result = false;
+          }
+        }
+        else
+        {
+          result = false;
+        }
+      }
+    }
+    return result;
+  }
+
+  internal static unsafe string ConvertToString(sbyte* pStr)
+  {
+    string text = Marshal.PtrToStringAnsi((IntPtr)((void*)pStr));
+    return text;
+  }
+
+  internal static System.Windows.FrameworkElement FindControlByType(Type typ, Object start)
+  {
+    System.Windows.FrameworkElement element = null;
+    System.Windows.FrameworkElement parent = null;
+    System.Collections.IEnumerable children = null;
+    System.Collections.IEnumerator enumerator = null;
+    Object child = null;
+    if (start == null)
+    {
+      return null;
+    }
+    // IsSubclassOf is false for FrameworkElement itself, so only derived types are checked for a
+    // match. The type must match exactly; subclasses of typ do not count.
+    if (start.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
+    {
+      element = (System.Windows.FrameworkElement)start;
+      if ((object)element.GetType() == (object)typ)
+      {
+        return element;
+      }
+    }
+    if (start is System.Windows.FrameworkElement)
+    {
+      parent = start as System.Windows.FrameworkElement;
+      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
+      enumerator = children.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          child = enumerator.Current;
+          // Only UIElement children are searched. Strings and other non-element logical children
+          // are skipped.
+          if (child is System.Windows.UIElement)
+          {
+            element = FindControlByType(typ, child);
+            if (element != null)
+            {
+              return element;
+            }
+          }
+        }
+      }
+      finally
+      {
+        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+      }
+    }
+    return null;
+  }
+
+  internal static System.Windows.Controls.Control FindFocus(Object obj)
+  {
+    System.Windows.Controls.Control control = null;
+    System.Windows.Controls.Control found = null;
+    System.Windows.DependencyObject parent = null;
+    System.Collections.IEnumerable children = null;
+    System.Collections.IEnumerator enumerator = null;
+    Object child = null;
+    // obj must not be null; there is no null check here, unlike in the other searches.
+    if (obj.GetType().IsSubclassOf(typeof(System.Windows.Controls.Control)))
+    {
+      control = (System.Windows.Controls.Control)obj;
+      if (control.IsFocused)
+      {
+        return control;
+      }
+    }
+    if (obj.GetType().IsSubclassOf(typeof(System.Windows.DependencyObject)))
+    {
+      parent = (System.Windows.DependencyObject)obj;
+      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
+      enumerator = children.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          child = enumerator.Current;
+          found = FindFocus(child);
+          if (found != null)
+          {
+            return found;
+          }
+        }
+      }
+      finally
+      {
+        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+      }
+    }
+    return null;
+  }
+  /// <summary>
+  /// Returns the control with a logical name of <paramref name="name"/>.
+  /// </summary>
+  /// <param name="name">The logical name.</param>
+  /// <param name="visual">The visual node in the logical tree.</param>
+  /// <returns>The control.</returns>
+  internal static System.Windows.FrameworkElement FindLogicalName(string name, Object visual)
+  {
+    System.Windows.FrameworkElement element = null;
+    Object named = null;
+    System.Collections.IEnumerable children = null;
+    System.Collections.IEnumerator enumerator = null;
+    Object child = null;
+    if (visual == null)
+    {
+      return null;
+    }
+    if (visual.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
+    {
+      element = (System.Windows.FrameworkElement)visual;
+      if (element.Name == name)
+      {
+        return element;
+      }
+      // FindName searches the name scope, so it can return an element that is not a logical
+      // descendant of this node. That element is returned before the child search runs.
+      named = element.FindName(name);
+      if (named != null && named.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
+      {
+        element = (System.Windows.FrameworkElement)named;
+        return element;
+      }
+      children = System.Windows.LogicalTreeHelper.GetChildren(element);
+      enumerator = children.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          child = enumerator.Current;
+          element = FindLogicalName(name, child);
+          if (element != null)
+          {
+            return element;
+          }
+        }
+      }
+      finally
+      {
+        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+      }
+    }
+    return null;
+  }
+  /// <summary>
+  /// This method searches the logical tree for a control.  The logical tree contains every
+  /// control use in the Jade dialog tree.  But to find out the next control to attach the
+  /// focus to, the Jade focus chain is used which only contains controls which support focus.
+  /// That is why this method is used.
+  /// </summary>
+  /// <param name="focus">The current focus object.</param>
+  /// <param name="bForward">If true go forward with the search otherwise go backward</param>
+  /// <param name="obj">The control to check against the focus object.</param>
+  /// <param name="startIndx">The tabindex of the current focus object.</param>
+  /// <param name="endIndx">On input is set to (startIndx - 1) or (startIndx + 1) based on <paramref name="bForward"/>.  On output is set to the indx of <paramref name="nextFocus"/>.</param>
+  /// <param name="nextFocus">On input is set to null.  On output is set with the next control to receive focus (may be null).</param>
+  /// <param name="bPassedFocus">On input set to false.  On output if <paramref name="obj"/> is the focus object then will be set to true.
+  /// This is used when <paramref name="bForward"/> = false.  Since we need to check if the focus control is also the control with the highest index.</param>
+  /// <returns>If true stop the search otherwise continue the search.</returns>
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool FindNextFocus(Object focus, Object obj, [MarshalAs(UnmanagedType.U1)] bool bForward, int startIndx, int* endIndx, System.Windows.Controls.Control* nextFocus, bool* bPassedFocus)
+  {
+    System.Windows.Controls.Control control = null;
+    int tabIndex;
+    System.Windows.DependencyObject parent = null;
+    System.Collections.IEnumerable children = null;
+    System.Collections.IEnumerator enumerator = null;
+    Object child = null;
+    // Once the focus object is passed, a backward search that has already settled on a control
+    // with the same tab index as the focus stops.
+    if (obj == focus)
+    {
+      *(sbyte*)bPassedFocus = 1;
+      if ((*nextFocus != null) && (!bForward) && (startIndx == (*endIndx)))
+      {
+        return true;
+      }
+    }
+    if ((obj != focus) && obj.GetType().IsSubclassOf(typeof(System.Windows.Controls.Control)))
+    {
+      control = (System.Windows.Controls.Control)obj;
+      var controlType = control.GetType();
+      // A candidate must be a focusable tab stop and must not be a ListBoxItem or derived from
+      // one.
+      if ((control.IsTabStop && control.Focusable) && ((object)controlType != (object)typeof(System.Windows.Controls.ListBoxItem)) && !control.GetType().IsSubclassOf(typeof(System.Windows.Controls.ListBoxItem)))
+      {
+        tabIndex = control.TabIndex;
+        // A TabIndex of int.MaxValue, the WPF default for unset, is treated as 0.
+        if (tabIndex == int.MaxValue)
+        {
+          tabIndex = 0;
+        }
+        if (bForward)
+        {
+          // Forward search keeps the lowest tab index above startIndx seen so far. A control with
+          // an equal index found after the focus wins at once and ends the search.
+          if ((tabIndex > startIndx) && (tabIndex < (*endIndx)))
+          {
+            *nextFocus = control;
+            *endIndx = tabIndex;
+          }
+          if ((tabIndex == startIndx) && (*(sbyte*)bPassedFocus != 0))
+          {
+            *nextFocus = control;
+            *endIndx = tabIndex;
+            return true;
+          }
+        }
+        else
+        {
+          // Backward search keeps the highest tab index below startIndx. A control with an equal
+          // index is taken only while the focus has not been passed yet.
+          if ((tabIndex < startIndx) && (tabIndex > (*endIndx)))
+          {
+            *nextFocus = control;
+            *endIndx = tabIndex;
+          }
+          if ((tabIndex == startIndx) && (*(sbyte*)bPassedFocus == 0))
+          {
+            *nextFocus = control;
+            *endIndx = tabIndex;
+          }
+        }
+      }
+    }
+    if (obj.GetType().IsSubclassOf(typeof(System.Windows.DependencyObject)))
+    {
+      parent = (System.Windows.DependencyObject)obj;
+      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
+      enumerator = children.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          child = enumerator.Current;
+          if (FindNextFocus(focus, child, bForward, startIndx, endIndx, nextFocus, bPassedFocus))
+          {
+            return true;
+          }
+        }
+      }
+      finally
+      {
+        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+      }
+    }
+    return false;
+  }
+  /// <summary>
+  /// Returns the control which has a logical name.
+  /// </summary>
+  /// <param name="source">The visual instance.</param>
+  /// <returns>The control.</returns>
+  internal static System.Windows.FrameworkElement FindLogicalWithName(Object source)
+  {
+    System.Windows.FrameworkElement element = null;
+    if (source == null)
+    {
+      return null;
+    }
+    if (source.GetType().IsSubclassOf(typeof(System.Windows.Controls.Control)))
+    {
+      element = (System.Windows.FrameworkElement)source;
+      // PART_ContentHost is a template part name, so it is skipped and the search climbs to the
+      // next named logical parent.
+      if (element.Name.Length > 0 && element.Name != "PART_ContentHost")
+      {
+        return element;
+      }
+    }
+    Object parent = null;
+    if (source.GetType().IsSubclassOf(typeof(System.Windows.DependencyObject)))
+    {
+      parent = System.Windows.LogicalTreeHelper.GetParent((System.Windows.DependencyObject)source);
+    }
+    else
+    {
+      parent = null;
+    }
+    if (parent == null)
+    {
+      return null;
+    }
+    return FindLogicalWithName(parent);
+  }
+
+  internal static void ListLogicalTree(Object obj, int indent)
+  {
+    System.Windows.FrameworkElement element = null;
+    System.Collections.IEnumerable children = null;
+    System.Collections.IEnumerator enumerator = null;
+    Object child = null;
+    // Non-FrameworkElement logical children, such as strings, are listed by type only and not
+    // descended into.
+    if (obj.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
+    {
+      element = (System.Windows.FrameworkElement)obj;
+      ListEntry(("Logical Type: " + ((object)element.GetType() + (", Name: " + element.Name))), indent);
+      children = System.Windows.LogicalTreeHelper.GetChildren(element);
+      enumerator = children.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          child = enumerator.Current;
+          ListLogicalTree(child, indent + 1);
+        }
+      }
+      finally
+      {
+        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+      }
+    }
+    else
+    {
+      ListEntry("Logical Type: " + obj.GetType(), indent);
+    }
+  }
+
+  internal static void ListVisualTree(System.Windows.Media.Visual v, int indent)
+  {
+    int index;
+    string name = null;
+    if (v.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
+    {
+      name = ((System.Windows.FrameworkElement)((object)v)).Name;
+    }
+    string nameText;
+    if (name != null)
+    {
+      nameText = ", Name: " + name;
+    }
+    else
+    {
+      nameText = "";
+    }
+    ListEntry(("Visual Type: " + v.GetType().ToString()) + nameText, indent);
+    index = 0;
+    // The child count is read again on every pass of the loop.
+    while (index < System.Windows.Media.VisualTreeHelper.GetChildrenCount(v))
+    {
+      ListVisualTree((System.Windows.Media.Visual)System.Windows.Media.VisualTreeHelper.GetChild(v, index), indent + 1);
+      index += 1;
+    }
+  }
+
+  internal static unsafe uint jomGetMemorySpaceId()
+  {
+    uint spaceId = (uint)(*(int *)__imp_jomutilMemorySpaceId);
+    return spaceId;
+  }
+
+  internal static unsafe int setDskMemoryAddress(DskMemoryAddress* memaddr, void* pAddrs, uint memSpaceId)
+  {
+    uint spaceId;
+    // 4294967294 (0xFFFFFFFE) is the value that selects the current memory space id from
+    // jomutilMemorySpaceId.
+    if (memSpaceId == 4294967294u)
+    {
+      spaceId = (uint)(*(int *)__imp_jomutilMemorySpaceId);
+    }
+    else
+    {
+      spaceId = memSpaceId;
+    }
+    *(int*)((nint)memaddr + 8) = (int)spaceId;
+    *(long*)memaddr = 0L;
+    *(int*)memaddr = (int)pAddrs;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Type code 34 marks a binary block: pointer at 8, offset at 16, length at 20, max at 24. A
+  /// maxLength of 0 means max equals length, so length 10 with max 0 stores 10.
+  /// </summary>
+  internal static unsafe int paramSetBinaryBlock(ShortDskParam* param, byte* pValue, uint length, uint offset, uint maxLength, byte usage)
+  {
+    *(short*)param = 34;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)pValue;
+    *(int*)((nint)param + 20) = (int)length;
+    *(int*)((nint)param + 16) = (int)offset;
+    uint max;
+    if (maxLength != 0u)
+    {
+      max = maxLength;
+    }
+    else
+    {
+      max = length;
+    }
+    *(int*)((nint)param + 24) = (int)max;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetMemoryAddress(DskParam* param, void* value, uint memSpaceId, byte usage)
+  {
+    *(short*)param = 44;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    DskMemoryAddress* address = (DskMemoryAddress*)((nint)param + 8);
+    uint spaceId;
+    if (memSpaceId == 4294967294u)
+    {
+      spaceId = (uint)(*(int *)__imp_jomutilMemorySpaceId);
+    }
+    else
+    {
+      spaceId = memSpaceId;
+    }
+    *(int*)((nint)address + 8) = (int)spaceId;
+    *(long*)address = 0L;
+    *(int*)address = (int)value;
+    int result = 0;
+    return result;
+  }
+
+  internal static unsafe int paramSetHandle(DskParam* param, void* value, byte usage)
+  {
+    *(short*)param = (short)29;
+    *(sbyte*)((nint)param + 2) = (sbyte)usage;
+    *(int*)((nint)param + 8) = (int)value;
+    int result = 0;
+    return result;
+  }
+
+  /// <summary>
+  /// Each getter returns 1000 when the stored type code does not match, and leaves the output
+  /// untouched in that case.
+  /// </summary>
+  internal static unsafe int paramGetCharBlock(DskParam* param, sbyte** pValue)
+  {
+    int result;
+    if (*(ushort*)param != 14u)
+    {
+      result = 1000;
+    }
+    else
+    {
+      *(int*)pValue = *(int*)((nint)param + 8);
+      result = 0;
+    }
+    return result;
+  }
+
+  internal static unsafe int paramGetCString(DskParam* param, sbyte** pValue)
+  {
+    int result;
+    if (*(ushort*)param != 1u)
+    {
+      result = 1000;
+    }
+    else
+    {
+      *(int*)pValue = *(int*)((nint)param + 8);
+      result = 0;
+    }
+    return result;
+  }
+
+  internal static unsafe int paramGetInteger(DskParam* param, int* value)
+  {
+    int result;
+    if (*(ushort*)param != 4u)
+    {
+      result = 1000;
+    }
+    else
+    {
+      *value = *(int*)((nint)param + 8);
+      result = 0;
+    }
+    return result;
+  }
+
+  internal static unsafe int paramGetPString(DskParam* param, sbyte** pValue)
+  {
+    int result;
+    if (*(ushort*)param != 2u)
+    {
+      result = 1000;
+    }
+    else
+    {
+      *(int*)pValue = (int)((nint)param + 12);
+      result = 0;
+    }
+    return result;
+  }
+
+  /// <summary>
+  /// Compares the values pointed to and returns the pointer. On a tie, _Left is returned.
+  /// </summary>
+  internal static unsafe int* MinPointer(int* _Left, int* _Right)
+  {
+    int* smaller;
+    if (*_Right < *_Left)
+    {
+      smaller = _Right;
+    }
+    else
+    {
+      smaller = _Left;
+    }
+    return smaller;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool HasDllMainReason()
+  {
+    int flag;
+    // uint.MaxValue is the value meaning no reason has been recorded.
+    if (__native_dllmain_reason != uint.MaxValue)
+    {
+      flag = 1;
+    }
+    else
+    {
+      flag = 0;
+    }
+    return (byte)flag != 0;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool IsProcessAttach()
+  {
+    return (byte)(__native_dllmain_reason == 1u ? 1 : 0) != 0;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool IsProcessDetach()
+  {
+    return (byte)(__native_dllmain_reason == 0u ? 1 : 0) != 0;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool HasVcclritReason()
+  {
+    int flag;
+    if (__native_vcclrit_reason != uint.MaxValue)
+    {
+      flag = 1;
+    }
+    else
+    {
+      flag = 0;
+    }
+    return (byte)flag != 0;
+  }
+
+  /// <summary>
+  /// Returns true when there is no DllMain reason, when a vcclrit reason is set, or when the
+  /// DllMain reason is neither attach (1) nor detach (0).
+  /// </summary>
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool ShouldSkipNativeInit()
+  {
+    int hasDllMain;
+    if (__native_dllmain_reason != uint.MaxValue)
+    {
+      hasDllMain = 1;
+    }
+    else
+    {
+      hasDllMain = 0;
+    }
+    if ((byte)hasDllMain == 0)
+    {
+      return true;
+    }
+    int hasVcclrit;
+    if (__native_vcclrit_reason != uint.MaxValue)
+    {
+      hasVcclrit = 1;
+    }
+    else
+    {
+      hasVcclrit = 0;
+    }
+    if ((byte)hasVcclrit != 0)
+    {
+      return true;
+    }
+    bool attachOrDetach = __native_dllmain_reason == 1u || __native_dllmain_reason == 0u;
+    return !attachOrDetach;
+  }
+
+  internal static unsafe int KeepAliveCookie(void * cookie)
+  {
+    // The cookie is not used; the method always returns 0.
+    System.GC.KeepAlive(int.MaxValue);
+    return 0;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool IsStartupPending()
+  {
+    bool pending;
+    // && binds tighter than ||, so the startup-state test applies only to the oo() branch.
+    if (om() && !lz || oo() && !mb && ((int)__native_startup_state == 0))
+    {
+      pending = true;
+    }
+    else
+    {
+      pending = false;
+    }
+    return pending;
+  }
+
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool IsAppDomainReady()
+  {
+    return ma;
+  }
+
+  internal static void ResetExitRegistered()
+  {
+    ExitRegistered = 0;
+  }
+
+  internal static void ResetExitGuard()
+  {
+    ExitGuardFlag = 0;
+  }
+
+  internal static void ResetModuleLoaded()
+  {
+    ModuleLoaded = false;
+  }
+
+  internal static void ResetExitState()
+  {
+    ExitState = (b.Progress.State)0;
+  }
+
+  internal static void ResetInitState()
+  {
+    InitState = (b.Progress.State)0;
+  }
+
+  internal static void ResetRegistrationState()
+  {
+    RegistrationState = (b.Progress.State)0;
+  }
+
+  internal static void ResetUnloadState()
+  {
+    UnloadState = (b.Progress.State)0;
+  }
+
+  internal static unsafe void ReportDefaultDomainInitFailure(b.@LanguageSupport* e)
+  {
+    // Stores the failure text in the handle cell before os() runs, so a later load exception can
+    // read it back with GetGcHandleTarget.
+    SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    os();
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe void ReportUnloadRegistrationFailure(b.@LanguageSupport* e)
+  {
+    SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load during registration for the unload events.\n");
+    RegisterModuleUninitializer(new EventHandler(OnAppDomainUnload));
+  }
+
+  internal static void RunAppExitCallback()
+  {
+    _app_exit_callback();
+  }
+
+  /// <summary>
+  /// Runs at process exit. _cexit and the reset of __native_startup_state happen only while mk is
+  /// set, and mk is then cleared, so they run once.
+  /// </summary>
+  internal static unsafe int RunProcessExit(void * cookie)
+  {
+    _exit_callback();
+    lz = false;
+    if (mk)
+    {
+      _cexit();
+      __native_startup_state = (__enative_startup_state)0;
+      mk = false;
+    }
+    mb = false;
+    return 0;
+  }
+
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  [PrePrepareMethod]
+  internal static void OnAppDomainUnload(Object source, EventArgs arguments)
+  {
+    // Both ExitRegistered and a first-time exchange of ExitGuardFlag from 0 to 1 are needed, so
+    // the exit callback runs at most once even if unload is raised more than once.
+    if (ExitRegistered != 0 && System.Threading.Interlocked.Exchange(ref ExitGuardFlag, 1) == 0)
+    {
+      // The decrement and its test happen before the callback; pj() runs only for the caller that
+      // brings mc down to zero.
+      bool lastUser = System.Threading.Interlocked.Decrement(ref mc) == 0;
+      _app_exit_callback();
+      if ((byte)(lastUser ? 1 : 0) != 0)
+      {
+        pj();
+      }
+    }
+  }
+
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  [DebuggerStepThrough]
+  internal static unsafe void CleanupAfterFailure(b.@LanguageSupport* e, Exception innerException)
+  {
+    try
+    {
+      // Undoes the increment made in InitializeModuleSafely. If this cleanup throws, the error is
+      // reported as nested under the original load failure.
+      bool lastUser = System.Threading.Interlocked.Decrement(ref mc) == 0;
+      RunAppExitCallback();
+      if (lastUser)
+      {
+        pj();
+      }
+    }
+    catch (Exception ex)
+    {
+      ThrowNestedModuleLoadException(innerException, ex);
+    }
+    catch
+    {
+      ThrowNestedModuleLoadException(innerException, null);
+    }
+  }
+
+  [DebuggerStepThrough]
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  internal static unsafe void InitializeModuleSafely(b.@LanguageSupport* e)
+  {
+    bool incremented = false;
+    RuntimeHelpers.PrepareConstrainedRegions();
+    try
+    {
+      // The message is stored before any work that can throw, so both catch blocks can pass it to
+      // ThrowModuleLoadException.
+      SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load.\n");
+      // The increment sits in an empty try with the work in the finally, so a thread abort cannot
+      // land between the increment and setting the flag.
+      RuntimeHelpers.PrepareConstrainedRegions();
+      try
+      {
+      }
+      finally
+      {
+        System.Threading.Interlocked.Increment(ref mc);
+        incremented = true;
+      }
+      pg(e);
+    }
+    catch (Exception ex)
+    {
+      // Cleanup runs only if mc was incremented, so a failure before the increment leaves the
+      // count unchanged.
+      if (incremented)
+      {
+        CleanupAfterFailure(e, ex);
+      }
+      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)e), ex);
+    }
+    catch
+    {
+      if (incremented)
+      {
+        CleanupAfterFailure(e, null);
+      }
+      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)e), (Exception)null);
+    }
+  }
+
+  internal static unsafe b.@LanguageSupport* CreateHandleCell(b.@LanguageSupport* e)
+  {
+    AllocGcHandle((GcHandleCell*)e);
+    return e;
+  }
+
+  internal static unsafe void FreeHandleCell(b.@LanguageSupport* e)
+  {
+    FreeGcHandle((GcHandleCell*)e);
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe GcHandleCell* AllocGcHandle(GcHandleCell* e)
+  {
+    // Allocates a handle with a null target; SetGcHandleTarget fills it in later. The cell holds
+    // the handle as a 32-bit value.
+    System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+    *(int*)e = (int)handle.ToPointer();
+    return e;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe void FreeGcHandle(GcHandleCell* e)
+  {
+    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
+    handle.Free();
+    *(int*)e = 0;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe GcHandleCell* SetGcHandleTarget(GcHandleCell* e, String t)
+  {
+    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
+    handle.Target = (object)t;
+    return e;
+  }
+
+  internal static unsafe string GetGcHandleTarget(GcHandleCell* e)
+  {
+    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
+    return (string)handle.Target;
+  }
+
+  internal static unsafe void RegisterAtExitAppDomain()
+  {
+    _atexit_m_appdomain((delegate*<void>)(&pz));
+  }
+
+  [DebuggerStepThrough]
+  [return:MarshalAs(UnmanagedType.U1)]
+  internal static bool EnsureAtExitInitialized()
+  {
+    // pu() is called only when pv() reports false; the result of pv() after that decides success.
+    if (!pv())
+    {
+      pu();
+    }
+    return pv();
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe int _initatexit_m()
+  {
+    bool expected = true;
+    int result = 0;
+    if (EnsureAtExitInitialized() == expected)
+    {
+      // 128 bytes hold 32 function pointers of 4 bytes each, which matches the size of 32 set just
+      // below. Begin and end start equal, so the list is empty.
+      System.IntPtr table = Marshal.AllocHGlobal(128);
+      // The table pointer is stored encoded and has to be passed through _decode_pointer before
+      // use.
+      mr = (delegate*<void>*)_encode_pointer(table.ToPointer());
+      ms = mr;
+      mq = 32u;
+      result = 1;
+    }
+    return result;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe int _initatexit_app_domain()
+  {
+    bool expected = true;
+    if (EnsureAtExitInitialized() == expected)
+    {
+      // Same layout as _initatexit_m: 128 bytes give 32 four-byte entries. Unlike that method,
+      // this one returns 1 even when at-exit setup fails.
+      System.IntPtr table = Marshal.AllocHGlobal(128);
+      __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(table.ToPointer());
+      __onexitend_app_domain = __onexitbegin_app_domain;
+      __exit_list_size_app_domain = 32u;
+    }
+    return 1;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe void StoreObjectInHandle(GcHandleSlot* e, Object value)
+  {
+    *(int*)e = 0;
+    qh(e, value);
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe System.ValueType LoadObjectFromHandle(GcHandleSlot* e)
+  {
+    uint handleValue = (uint)(*(int *)e);
+    // A zero slot means no handle has been stored, and null is returned.
+    if (handleValue != 0u)
+    {
+      System.IntPtr pointer = new System.IntPtr(handleValue);
+      return (System.ValueType)System.Runtime.InteropServices.GCHandle.FromIntPtr(pointer);
+    }
+    return null;
+  }
+
+  [DebuggerStepThrough]
+  internal static System.ModuleHandle GetThisModuleHandle()
+  {
+    return typeof(b.ThisModule).Module.ModuleHandle;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
+  {
+    System.ModuleHandle module = GetThisModuleHandle();
+    // The function-pointer value is treated as a metadata method token and resolved in this
+    // module, so it must be a token, not an address.
+    System.RuntimeMethodHandle method = module.ResolveMethodHandle((int)methodToken);
+    System.IntPtr pointer = method.GetFunctionPointer();
+    return (delegate*<void*>)pointer.ToPointer();
+  }
+}
