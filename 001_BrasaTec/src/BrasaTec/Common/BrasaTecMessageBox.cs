@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Serilog;
+using BrasaTec.Common.Extension;
 using BrasaTec.Common.MessageBox;
 
 namespace BrasaTec.Common

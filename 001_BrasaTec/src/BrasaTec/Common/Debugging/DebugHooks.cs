@@ -135,7 +135,7 @@ namespace BrasaTec.Common.Debugging
                       "\r\nWhoops! Please contact support (support@vendor.example) with the following information:\r\n" +
                       debugInfo;
             // The message box blocks until the user closes it, and only then does the process end.
-            MessageBox.Show(msg, @"Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            System.Windows.Forms.MessageBox.Show(msg, @"Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
              // FailFast ends the process at once without running finally blocks or finalizers, so
              // Serilog is not flushed here. Anything that must be kept has to be written before
              // this line.
@@ -179,14 +179,14 @@ namespace BrasaTec.Common.Debugging
             string appDataPath = "";
             if (useBrasaTecAppData)
             {
-                appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).GetChildDirectory("BrasaTec").GetChildDirectory("logs");
+                appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).GetChildPath("BrasaTec").GetChildPath("logs");
                 // Hashes the lower-cased application directory and keeps its first 10 characters.
                 // Installs that share the per-user folder then get different file names, such as
                 // "App-xxxxxxxxxx.log".
                 hashPostfix = "-" + IoUtil.GetApplicationDirectory.ToLowerI().SHA256String().Substring(0, 10);
             }
             if (appDataPath.Length <= 0)
-                appDataPath = IoUtil.GetApplicationDirectory.GetChildDirectory("logs");
+                appDataPath = IoUtil.GetApplicationDirectory.GetChildPath("logs");
             if (!appDataPath.CheckExistsDirectory())
             {
                 appDataPath.CreateDirectory(); //make sure directory exists

@@ -268,7 +268,7 @@ namespace BrasaTec.Common.Extension
 			return value;
 		}
 
-		public static long ConvertMemoryStringToLong( this string value, int defaultValue )
+		public static long ConvertMemoryStringToLong( this string value, int defaultValue = -1 )
 		{
 			long size = 1;
 			string workingValue = value?.Trim();

@@ -42,10 +42,10 @@ public static class Locale
 			// expected locale that is absent from the table is not covered by the ContainsKey
 			// check above.
 			string envVarLocale = locales[verifyLocale];
-			MessageBox.Show("Error verifying Lang ID: " + envVarLocale + "\nThe current locale is detected as " + schoolLocale + "\nPlease fix your locale in the Regional Settings Control Panel before continuing.");
+			System.Windows.Forms.MessageBox.Show("Error verifying Lang ID: " + envVarLocale + "\nThe current locale is detected as " + schoolLocale + "\nPlease fix your locale in the Regional Settings Control Panel before continuing.");
 		}
 		else
-			MessageBox.Show("Missing the locale translation.\nPlease contact support and let them know.\nLang ID: " + $"{currentLocaleInt}");
+			System.Windows.Forms.MessageBox.Show("Missing the locale translation.\nPlease contact support and let them know.\nLang ID: " + $"{currentLocaleInt}");
 
 		// Both message paths fall through to here, so the user has always been shown a dialog
 		// before false is returned.

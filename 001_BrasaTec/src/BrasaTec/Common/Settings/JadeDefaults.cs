@@ -25,7 +25,7 @@ namespace BrasaTec.Common.Settings
 		/// Each entry's version is carried through, but in the base update only delete keys are
 		/// filtered by version; the other lists are checked on every run below the class version.
 		/// </summary>
-		internal static readonly DefaultBooleanIniEntry[] DefaultBooleans = new[] {
+		internal override DefaultBooleanIniEntry[] DefaultBooleans { get; } = new[] {
 			new DefaultBooleanIniEntry(
 				1,
 				"PersistentDb",
@@ -57,7 +57,7 @@ namespace BrasaTec.Common.Settings
 		/// <summary>
 		/// With max and default both 1, any KeepAliveTime that is unset or above 1 becomes 1.
 		/// </summary>
-		internal static readonly DefaultNumberMaximumIniEntry[] DefaultMaximums = new[] {
+		internal override DefaultNumberMaximumIniEntry[] DefaultMaximums { get; } = new[] {
 			new DefaultNumberMaximumIniEntry(
 				6,
 				"JadeAppServer",
@@ -72,7 +72,7 @@ namespace BrasaTec.Common.Settings
 		/// Pairs are (minimum, default). A value below the minimum is replaced by the default; for
 		/// example, JournalMaxSize 8M becomes 64M, while 20M is kept.
 		/// </summary>
-		internal static readonly DefaultMemoryMinimumIniEntry[] DefaultMemoryMinimums = new[]
+		internal override DefaultMemoryMinimumIniEntry[] DefaultMemoryMinimums { get; } = new[]
 		{
 			new DefaultMemoryMinimumIniEntry(
 				1,
@@ -185,7 +185,7 @@ namespace BrasaTec.Common.Settings
 
 		};
 
-		internal static readonly DefaultNumberMinimumIniEntry[] DefaultMinimums = new[]
+		internal override DefaultNumberMinimumIniEntry[] DefaultMinimums { get; } = new[]
 		{
 			new DefaultNumberMinimumIniEntry(
 				1,
@@ -227,7 +227,7 @@ namespace BrasaTec.Common.Settings
 
 		};
 
-		internal static readonly DefaultStringIniEntry[] DefaultStringValues = new[] {
+		internal override DefaultStringIniEntry[] DefaultStringValues { get; } = new[] {
 			new DefaultStringIniEntry(
 				1,
 				"JadeInterpreter",
@@ -244,7 +244,7 @@ namespace BrasaTec.Common.Settings
 		/// Version -1 marks keys removed on every update. Other versions apply only when the file's
 		/// IniVersion is below them.
 		/// </summary>
-		internal static readonly DeleteIniEntry[] DeleteKeys = new[]
+		internal override DeleteIniEntry[] DeleteKeys { get; } = new[]
 		{
 			new DeleteIniEntry(-1,
 				"JadeLog",

@@ -12,20 +12,19 @@ namespace BrasaTec.Common.Settings
 		#region Class Defaults
 
 		/// <summary>
-		/// Fields in derived classes with the same names hide these rather than override them, so
-		/// GetUpdatedBaseValues reads these arrays.
+		/// A derived class overrides these tables, and GetUpdatedBaseValues reads its entries.
 		/// </summary>
-		internal static readonly DefaultBooleanIniEntry[] DefaultBooleans = new DefaultBooleanIniEntry[] { };
+		internal virtual DefaultBooleanIniEntry[] DefaultBooleans { get; } = new DefaultBooleanIniEntry[] { };
 
-		internal static readonly DefaultNumberMaximumIniEntry[] DefaultMaximums = new DefaultNumberMaximumIniEntry[] { };
+		internal virtual DefaultNumberMaximumIniEntry[] DefaultMaximums { get; } = new DefaultNumberMaximumIniEntry[] { };
 
-		internal static readonly DefaultMemoryMinimumIniEntry[] DefaultMemoryMinimums = new DefaultMemoryMinimumIniEntry[] { };
+		internal virtual DefaultMemoryMinimumIniEntry[] DefaultMemoryMinimums { get; } = new DefaultMemoryMinimumIniEntry[] { };
 
-		internal static readonly DefaultNumberMinimumIniEntry[] DefaultMinimums = new DefaultNumberMinimumIniEntry[] { };
+		internal virtual DefaultNumberMinimumIniEntry[] DefaultMinimums { get; } = new DefaultNumberMinimumIniEntry[] { };
 
-		internal static readonly DefaultStringIniEntry[] DefaultStringValues = new DefaultStringIniEntry[] { };
+		internal virtual DefaultStringIniEntry[] DefaultStringValues { get; } = new DefaultStringIniEntry[] { };
 
-		internal static readonly DeleteIniEntry[] DeleteKeys = new DeleteIniEntry[] { };
+		internal virtual DeleteIniEntry[] DeleteKeys { get; } = new DeleteIniEntry[] { };
 
 
 

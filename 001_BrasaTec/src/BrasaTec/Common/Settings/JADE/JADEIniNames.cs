@@ -28,6 +28,7 @@ namespace BrasaTec.Common.Settings.JADE
         public static string SectionBrasaTec_AppServer_JadeClient = SectionBrasaTecJadeAppServer + "-JadeClient";
         public static string SectionBrasaTec_AppServer_JadeInterpreter = SectionBrasaTecJadeAppServer + "-JadeInterpreter";
         public static string KeyBrasaTec_Version = "Version";
+        public static string BrasaTecTlsClientCertPemFilename = "ClientCertPemFilename";
 
         // Jade AppServer
         public const string ObjectCacheSizeLimit            = "ObjectCacheSizeLimit";

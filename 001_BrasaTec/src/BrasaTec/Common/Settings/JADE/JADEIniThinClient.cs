@@ -1,7 +1,5 @@
 using BrasaTec.Common.FileIO;
-using BrasaTec.Common.Settings.Products;
 using BrasaTec.Common.Extension;
-using BrasaTec.Common.SConfigManager;
 
 namespace BrasaTec.Common.Settings.JADE
 {

@@ -18,7 +18,7 @@ namespace BrasaTec.Common.Settings.JADE
         // instance constructor is invoked or member is accessed.
 
         private static readonly TLS _instance;
-        private Crypto.Certificate.CertificateDetails _certificate;
+        private Crypto.CertificateDetails _certificate;
 
         // special support with setters to write the server.ini for the TLS values
         private bool _rpcEncryptionEnabled;
@@ -608,7 +608,7 @@ namespace BrasaTec.Common.Settings.JADE
         {
             // A new empty object is created before the file check, so a missing file leaves no
             // certificate from an earlier load.
-            _certificate = new Crypto.Certificate.CertificateDetails();
+            _certificate = new Crypto.CertificateDetails();
             
             var pem = JadeServerIO.GetJadeServerBinChildPath(ServerCertPemFilename);
 

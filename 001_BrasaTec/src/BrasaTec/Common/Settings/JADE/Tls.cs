@@ -2,12 +2,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using BrasaTec.Common.Crypto;
-using BrasaTec.Common.Diagnostics;
 using BrasaTec.Common.Extension;
 using BrasaTec.Common.FileIO;
 using BrasaTec.Common.FileIO.JadeServer;
 using BrasaTec.Common.UI;
-using static BrasaTec.Common.Settings.JADE.CertUtil;
+using static BrasaTec.Common.Settings.CertUtil;
 
 namespace BrasaTec.Common.Settings.JADE
 {

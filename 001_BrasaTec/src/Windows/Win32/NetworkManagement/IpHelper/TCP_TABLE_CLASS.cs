@@ -1,0 +1,15 @@
+namespace Windows.Win32.NetworkManagement.IpHelper
+{
+    public enum TCP_TABLE_CLASS
+    {
+        TCP_TABLE_BASIC_LISTENER = 0,
+        TCP_TABLE_BASIC_CONNECTIONS = 1,
+        TCP_TABLE_BASIC_ALL = 2,
+        TCP_TABLE_OWNER_PID_LISTENER = 3,
+        TCP_TABLE_OWNER_PID_CONNECTIONS = 4,
+        TCP_TABLE_OWNER_PID_ALL = 5,
+        TCP_TABLE_OWNER_MODULE_LISTENER = 6,
+        TCP_TABLE_OWNER_MODULE_CONNECTIONS = 7,
+        TCP_TABLE_OWNER_MODULE_ALL = 8,
+    }
+}
