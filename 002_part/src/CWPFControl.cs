@@ -111,9 +111,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
                 {
                     if (@params == null || (nextIndx + indp) >= @params.Length)
                         break;
-                    // Every parameter is tested against the type of @params[nextIndx], not
-                    // @params[nextIndx + indp].
-                    if (!Module1.CanConvertFrom(@params[nextIndx].GetType(), methParams[indp].ParameterType))
+                    if (!Module1.CanConvertFrom(@params[nextIndx + indp].GetType(), methParams[indp].ParameterType))
                         break;
                     match = match+1;
                 }
@@ -145,7 +143,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
             {
                 if (@params == null || (nextIndx + indp) >= @params.Length)
                     break;
-                if (!Module1.CanConvertFrom(@params[nextIndx].GetType(), propParams[indp].ParameterType))
+                if (!Module1.CanConvertFrom(@params[nextIndx + indp].GetType(), propParams[indp].ParameterType))
                     break;
                 match = match+1;
             }
@@ -381,6 +379,11 @@ public CWPFControl(int jadeId)
 public partial class CWPFSafeHandle
 : SafeHandle
 {
+
+public CWPFSafeHandle()
+: base(System.IntPtr.Zero, false)
+{
+}
 
 /// <summary>
 /// A handle is never reported invalid, and ReleaseHandle frees nothing, so this wrapper does not

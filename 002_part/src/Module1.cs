@@ -32,191 +32,147 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static unsafe delegate*<void>* __onexitend_app_domain;
   
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void XHeapFree(XHeap* p0,void* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe StdStringBase* StdStringCopy(StdStringBase* p0,StdStringBase* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void StdStringDestroy(StdStringBase* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe sbyte* StdStringCStr(StdStringBase* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe NativeValueOps* NativeValueOpsCopy(NativeValueOps* p0,NativeValueOps* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe NativeRefOps* NativeRefOpsCopy(NativeRefOps* p0,NativeRefOps* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe std.exception* StdExceptionCopy(std.exception* p0,std.exception* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void StdExceptionDestroy(std.exception* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* DllDescGetProc(DllDesc* p0,sbyte* p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   [return:MarshalAs(UnmanagedType.U1)]
   public extern static unsafe bool DllDescIsLoaded(DllDesc* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("kernel32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe sbyte* lstrcpyA(sbyte* p0,sbyte* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static DskTimeStamp julianDayTime(int p0,int p1,int p2,int p3,int p4,int p5,int p6);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int paramCreateJadeString(DskParam* p0,sbyte* p1,uint p2,uint p3,byte p4);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void josDateTimeToGregorian(DskTimeStamp* p0,int* p1,int* p2,int* p3,int* p4,int* p5,int* p6,int* p7,int* p8);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   [return:MarshalAs(UnmanagedType.U1)]
   public extern static unsafe bool jomDecimalFromString(sbyte* p0,DskDecimal* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe DllDesc* DllDescConstruct(DllDesc* p0,sbyte* p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void DllDescDestroy(DllDesc* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe JomLog* JomLogConstruct(JomLog* p0,sbyte* p1,sbyte* p2,[MarshalAs(UnmanagedType.U1)]  bool p3,[MarshalAs(UnmanagedType.U1)]  bool p4);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void JomLogDestroy(JomLog* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   [return:MarshalAs(UnmanagedType.U1)]
   public extern static unsafe bool jomDecimalToString(DskDecimal* p0,sbyte* p1,uint p2,uint p3);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void josAssertFail(sbyte* p0,sbyte* p1,sbyte* p2,sbyte* p3,int p4);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("kernel32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int lstrlenA(sbyte* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* XHeapAllocate(XHeap* p0,uint p1,[MarshalAs(UnmanagedType.U1)]  bool p2);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("user32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe HWND__* SetParent(HWND__* p0,HWND__* p1);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("user32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int SetWindowLongA(HWND__* p0,int p1,int p2);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("user32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int GetWindowLongA(HWND__* p0,int p1);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("user32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int SetWindowPos(HWND__* p0,HWND__* p1,int p2,int p3,int p4,int p5,uint p6);
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("user32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int ShowWindow(HWND__* p0,int p1);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe XHeap* XHeapConstruct(XHeap* p0,sbyte* p1,uint p2,uint p3,uint p4);
 
-  [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport(JadeRuntimeLibrary, CallingConvention=CallingConvention.ThisCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void XHeapDestroy(XHeap* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* memcpy(void* p0,void* p1,uint p2);
 
-  [System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.PreserveSig)]
   public extern static unsafe void * _getFiberPtrId ();
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void _amsg_exit (int p0);
 
-  [System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl), System.Security.SuppressUnmanagedCodeSecurity]
+  [MethodImplAttribute(MethodImplOptions.PreserveSig)]
   public extern static  void __security_init_cookie ();
 
-  [DllImport("", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("kernel32", CallingConvention=CallingConvention.StdCall, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void Sleep (uint p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void ThrowModuleLoadException (String p0,Exception p1);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void ThrowModuleLoadException (String p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void RaiseModuleLoadError ();
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void ThrowNestedModuleLoadException (Exception p0,Exception p1);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void RegisterModuleUninitializer (EventHandler p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void _cexit ();
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static  void terminate ();
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* _encode_pointer (void* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* _decode_pointer (void* p0);
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe void* _encoded_null ();
 
-  [DllImport("", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
-  [MethodImplAttribute(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt", CallingConvention=CallingConvention.Cdecl, SetLastError=true), System.Security.SuppressUnmanagedCodeSecurity]
   public extern static unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
   internal static unsafe sbyte* GetLogicErrorMessage(@std.logic_error* e)
