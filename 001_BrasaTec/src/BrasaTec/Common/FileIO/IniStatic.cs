@@ -64,7 +64,7 @@ namespace BrasaTec.Common.FileIO
 
 		/// <summary>
 		/// Sets the key to value, deletes it when value is null, or with clearSection deletes every
-		/// key of the section. Only a write of a value creates the file.
+		/// key of the section. Only a write of a value creates the file (and its folder).
 		/// </summary>
 		static void Update(string iniPath, string section, string key, string value, bool clearSection)
 		{

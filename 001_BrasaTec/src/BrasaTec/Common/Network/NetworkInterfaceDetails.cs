@@ -13,7 +13,6 @@ namespace BrasaTec.Common.Network
 	/// </summary>
 	public class NetworkInterfaceDetails
 	{
-		public readonly NetworkInterface NetworkInterface;
 		public readonly List<string> DnsAddresses;
 		public readonly List<string> DnsAddresses4;
 		public readonly List<string> DnsAddresses6;
@@ -23,7 +22,6 @@ namespace BrasaTec.Common.Network
 
 		public NetworkInterfaceDetails(NetworkInterface nic, bool skipReservedIPv6)
 		{
-			NetworkInterface = nic;
 			var properties = nic.GetIPProperties();
 			DnsAddresses4 = Texts(properties.DnsAddresses, AddressFamily.InterNetwork, skipReservedIPv6);
 			DnsAddresses6 = Texts(properties.DnsAddresses, AddressFamily.InterNetworkV6, skipReservedIPv6);
