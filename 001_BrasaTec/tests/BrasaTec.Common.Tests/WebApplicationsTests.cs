@@ -50,6 +50,10 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal(new[] { 443, 8080, 9000 }, WebApplications.GetConfiguredPorts(JadeServerIO.GetJadeServerWebXmlPath));
 			Assert.Empty(WebApplications.GetConfiguredPorts(server.Bin("missing.xml")));
 			Assert.Equal(new[] { 8080 }, new WebApplications().GetExternallyBoundPorts());
+
+			// One application parses as a single object, not a list.
+			File.WriteAllText(JadeServerIO.GetJadeServerWebXmlPath, "<jade_config>" + WebApp.GetWebAppString("Baker", "App", "0.0.0.0:8090", "1") + "</jade_config>");
+			Assert.Equal(new[] { 8090 }, new WebApplications().GetExternallyBoundPorts());
 		}
 	}
 }

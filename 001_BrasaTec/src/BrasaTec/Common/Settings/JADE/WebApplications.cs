@@ -62,9 +62,10 @@ namespace BrasaTec.Common.Settings.JADE
                 if (xmlSettings != null)
                 {
                     var applications = xmlSettings.application;
-                    // Entries are read only when the parsed application node is a generic list;
-                    // otherwise the list stays empty after the Clear above.
-                    if (applications != null && (applications is object list && list.IsGenericList()))
+                    // A single application element parses as one object: it is read as a list of one.
+                    if (applications != null && !(applications is object list && list.IsGenericList()))
+                        applications = new List<object> { applications };
+                    if (applications != null)
                         foreach (var webApp in applications)
                         {
                             // Type and default enablement come from the built-in product table; an
