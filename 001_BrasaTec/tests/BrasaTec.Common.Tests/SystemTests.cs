@@ -109,16 +109,20 @@ namespace BrasaTec.Common.Tests
 				hooks.SetupLogDirectory();
 				DebugHooks.TraceWriteLine(typeof(SystemTests).GetMethod(nameof(DebugHooksWriteTheLogTheTraceAndUnhandledThreadExceptions)), "traced");
 				DebugHooks.Application_ThreadException(this, new ThreadExceptionEventArgs(new InvalidOperationException("boom")));
-				hooks._traceListener.Close();
-				hooks._debugTraceListener.Close();
 			}
 			finally
 			{
 				File.Delete(marker);
 			}
-			var trace = Directory.GetFiles(hooks.LogsPath, "*-trace.log").Select(File.ReadAllText).Single();
+			// The listeners stay open, as in a calling program: the files are read beside them.
+			string ReadOpen(string path)
+			{
+				using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+				return reader.ReadToEnd();
+			}
+			var trace = Directory.GetFiles(hooks.LogsPath, "*-trace.log").Select(ReadOpen).Single();
 			Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d\.\d{3} SystemTests\.DebugHooksWriteTheLogTheTraceAndUnhandledThreadExceptions traced", trace);
-			Assert.Contains("boom", File.ReadAllText(Directory.GetFiles(hooks.LogsPath, "*.log").Single(path => !path.EndsWith("-trace.log") && !path.EndsWith("BrasaTec.NET.log"))));
+			Assert.Contains("boom", ReadOpen(Directory.GetFiles(hooks.LogsPath, "*.log").Single(path => !path.EndsWith("-trace.log") && !path.EndsWith("BrasaTec.NET.log"))));
 			Assert.False(hooks.DebugState);
 		}
 
