@@ -59,6 +59,18 @@ namespace BrasaTec.Common.Tests
 			using var utf8 = new MemoryStream(Encoding.UTF8.GetBytes("<root name=\"caf\u00e9\"/>"));
 			Assert.Equal("caf\u00e9", utf8.LoadXmlStream().DocumentElement.GetAttribute("name"));
 
+			// A name that isn't UTF-8 fails the first sniff; the fallback reads the file again.
+			var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			File.WriteAllBytes(path, Encoding.GetEncoding("ISO-8859-1").GetBytes("<?xml version=\"1.0\" encoding=\"iso-8859-1\"?><caf\u00e9/>"));
+			try
+			{
+				Assert.Equal("caf\u00e9", path.LoadXmlFile(out _).DocumentElement.Name);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+
 			Assert.Null("<root".LoadXmlBase64(out var error));
 			Assert.NotEmpty(error);
 		}

@@ -1757,7 +1757,8 @@ namespace BrasaTec.Common.Extension
 				}
 				else
 				{
-					// fallback to most common XML encoding
+					// fallback to most common XML encoding, read again from the start
+					fileStream.Position = 0;
 					using (TextReader fileReader = new StreamReader(fileStream, Encoding.GetEncoding("windows-1252"), true, 1024, true))
 					{
 						testEnc = fileReader.GetXmlDocumentEncoding();
