@@ -43,6 +43,8 @@ namespace BrasaTec.Common.Tests
 			Assert.True(tls.CertificateLoaded);
 			Assert.Contains("localhost", tls.CertificateDetails);
 			Assert.Equal("<default>", server.Ini("JadeAppServer", "SSLMethod"));
+			tls.TlsMethod = "TLSv1_2";
+			Assert.Equal("TLSv1_2", new Tls(server.BasePath, new PemParser()).TlsMethod);
 			Assert.True(tls.HasAllRequiredCerts);
 			Assert.False(tls.ServerCertInTrustedRootsStore);
 		}

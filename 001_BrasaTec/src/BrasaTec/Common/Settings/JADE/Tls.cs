@@ -803,8 +803,9 @@ namespace BrasaTec.Common.Settings.JADE
             {
                 if (!CheckPropertyChanged(nameof(TlsMethod), ref _tlsMethod, ref value, false))
                     return;
-                // Always written to the app server section.
+                // Written to both sections, so the client section read on the next load agrees.
                 IniStatic.IniWriteValue(JADEIniNames.SectionJadeAppServer, "SSLMethod", _tlsMethod, _jadeIniPath);
+                IniStatic.IniWriteValue(JADEIniNames.SectionJadeThinClient, "SSLMethod", _tlsMethod, _jadeIniPath);
                 RaiseEventPropertyChanged(nameof(TlsMethod));
             }
         }
