@@ -116,13 +116,13 @@ public unsafe bool AccessXamlMembers(string name, object source,
                     match = match+1;
                 }
                 // A zero-parameter overload matches on any input. When arguments remain and the
-                // next one is not a string, the overload is skipped, because that value could not
-                // serve as the next member name.
+                // item after its arguments is not a string, the overload is skipped, because that
+                // value could not serve as the next member name.
                 if (match == methParams.Length) 
                 {
                     /* Ensure type matches if string param */
-                    if (@params != null && nextIndx < @params.Length &&
-                        @params[nextIndx].GetType() != typeof(string)) 
+                    if (@params != null && nextIndx + methParams.Length < @params.Length &&
+                        @params[nextIndx + methParams.Length].GetType() != typeof(string)) 
                         continue;
                     selectedMethod = methItem;
                     nParams = methParams.Length;
