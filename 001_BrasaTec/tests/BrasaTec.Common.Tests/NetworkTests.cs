@@ -31,7 +31,7 @@ namespace BrasaTec.Common.Tests
 						if (certificate == null)
 							continue;
 						var tls = new SslStream(client.GetStream());
-						_ = tls.AuthenticateAsServerAsync(certificate, false, SslProtocols.Tls | SslProtocols.Tls12, false)
+						_ = tls.AuthenticateAsServerAsync(certificate, false, SslProtocols.Tls12, false)
 							.ContinueWith(_ => client.Dispose());
 					}
 				});

@@ -48,7 +48,7 @@ namespace BrasaTec.Common.Certificate
 							})
 					{
 						sslStream.AuthenticateAsClient(server, new X509CertificateCollection(),
-													   SslProtocols.Tls, false);
+													   SslProtocols.None, false);
 					}
 				}
 			}
@@ -148,7 +148,7 @@ namespace BrasaTec.Common.Certificate
 							})
 					{
 						sslStream.AuthenticateAsClient(server, new X509CertificateCollection(),
-													   SslProtocols.Tls, false);
+													   SslProtocols.None, false);
 						DebugHooks.TraceWriteLine("SSLServerCert.IsUsingSSL: Send/Receive from the sslStream");
 						return (true);
 					}
