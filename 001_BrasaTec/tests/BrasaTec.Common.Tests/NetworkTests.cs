@@ -13,14 +13,15 @@ namespace BrasaTec.Common.Tests
 	public class NetworkTests
 	{
 		/// <summary>
-		/// Accepts connections on 127.0.0.1 and, with a certificate, answers each with a TLS handshake.
+		/// Accepts connections on 127.0.0.1 and, with a certificate, answers each with a TLS handshake
+		/// (TLS 1.2 only, as current servers do), else with the plain reply if there is one.
 		/// </summary>
 		sealed class LoopbackServer : System.IDisposable
 		{
 			readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
 			public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
-			public LoopbackServer(X509Certificate2 certificate = null)
+			public LoopbackServer(X509Certificate2 certificate = null, string plainReply = null)
 			{
 				_listener.Start();
 				Task.Run(async () =>
@@ -29,7 +30,11 @@ namespace BrasaTec.Common.Tests
 					{
 						var client = await _listener.AcceptTcpClientAsync();
 						if (certificate == null)
+						{
+							if (plainReply != null)
+								await client.GetStream().WriteAsync(System.Text.Encoding.ASCII.GetBytes(plainReply), 0, plainReply.Length);
 							continue;
+						}
 						var tls = new SslStream(client.GetStream());
 						_ = tls.AuthenticateAsServerAsync(certificate, false, SslProtocols.Tls12, false)
 							.ContinueWith(_ => client.Dispose());
@@ -84,6 +89,9 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal(TestCertificate.Thumbprint, fetch.ServerCertificate.Thumbprint);
 			Assert.NotEqual(SslPolicyErrors.None, fetch.ServerCertificatePolicyErrors);
 			Assert.True(SSLServerCert.IsUsingSSL("127.0.0.1", tlsServer.Port));
+
+			using var httpServer = new LoopbackServer(plainReply: "HTTP/1.1 400 Bad Request\r\n\r\n");
+			Assert.False(new SSLServerCert().GetServerCertificate("127.0.0.1", httpServer.Port)); // refused before any certificate came
 		}
 	}
 }

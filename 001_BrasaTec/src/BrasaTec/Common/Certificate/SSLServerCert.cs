@@ -55,8 +55,8 @@ namespace BrasaTec.Common.Certificate
 			catch (AuthenticationException)
 			{
 				// this can happen without having a one to one mapping via the certificate policy
-				// NOT a failure because we are just getting the cert.
-				return (true);
+				// NOT a failure when the cert came before the handshake was refused.
+				return (ServerCertificate != null);
 			}
 			catch (IOException)
 			{
