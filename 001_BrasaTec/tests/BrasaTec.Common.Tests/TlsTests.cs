@@ -85,7 +85,7 @@ namespace BrasaTec.Common.Tests
 			IniStatic.IniWriteValue("BrasaTec.Tls", "ClientCertPemFilename", "client.pem", server.IniPath);
 			IniStatic.IniWriteValue("JadeAppServer", "RPCEncryptionEnabled", true, server.IniPath);
 			IniStatic.IniWriteValue("JadeAppServer", "SSLCertificateFile", "server.pem", server.IniPath);
-			CopyTestCert(server, "server.pem", server.Bin("server.pem"));
+			CopyTestCert(server, "server.pem", Path.Combine(server.BasePath, "server.pem")); // the base folder, where HasServerPem looks
 
 			var tls = new TLS();
 
@@ -94,6 +94,7 @@ namespace BrasaTec.Common.Tests
 			Assert.True(tls.RpcEncryptionEnabled);
 			Assert.Equal("true", server.Ini("JadeThinClient", "RPCEncryptionEnabled"));
 			Assert.Equal("server.pem", server.Ini("JadeAppServer", "SSLPrivateKeyFile"));
+			Assert.True(tls.HasServerPem);
 			Assert.True(tls.CertificateLoaded);
 			tls.ServerCertificateThumbprint = "AB12";
 			Assert.Equal("AB12", server.Ini("BrasaTec.Tls", "ServerCertificateThumbprint"));

@@ -184,8 +184,8 @@ namespace BrasaTec.Common.Settings.JADE
         }
 
         /// <summary>
-        /// The Has* checks look in the server base folder, while LoadCertificateDetails looks for
-        /// the PEM in the bin folder.
+        /// The Has* checks look in the server base folder, where LoadCertificateDetails loads the
+        /// PEM from too.
         /// </summary>
         public bool HasServerPem => IoUtil.CheckExistsFile(JadeServerIO.GetJadeServerBaseChildPath(ServerCertPemFilename));
         public bool HasServerKey => IoUtil.CheckExistsFile(JadeServerIO.GetJadeServerBaseChildPath(ServerCertKeyFilename));
@@ -610,7 +610,7 @@ namespace BrasaTec.Common.Settings.JADE
             // certificate from an earlier load.
             _certificate = new Crypto.CertificateDetails();
             
-            var pem = JadeServerIO.GetJadeServerBinChildPath(ServerCertPemFilename);
+            var pem = JadeServerIO.GetJadeServerBaseChildPath(ServerCertPemFilename);
 
             // Both an empty name and a missing file leave the empty certificate, which makes
             // CertificateLoaded false.
