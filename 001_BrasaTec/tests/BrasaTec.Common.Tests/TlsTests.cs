@@ -45,6 +45,9 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal("<default>", server.Ini("JadeAppServer", "SSLMethod"));
 			tls.TlsMethod = "TLSv1_2";
 			Assert.Equal("TLSv1_2", new Tls(server.BasePath, new PemParser()).TlsMethod);
+			IniStatic.IniWriteValue("JadeThinClient", "SSLMethod", "TLSv1_3", server.IniPath);
+			tls.ReloadAll();
+			Assert.Equal("TLSv1_2", server.Ini("JadeAppServer", "SSLMethod")); // the client section does not overrule the server
 			Assert.True(tls.HasAllRequiredCerts);
 			Assert.False(tls.ServerCertInTrustedRootsStore);
 		}

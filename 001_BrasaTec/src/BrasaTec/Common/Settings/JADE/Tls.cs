@@ -229,7 +229,9 @@ namespace BrasaTec.Common.Settings.JADE
             {
                 IniStatic.IniWriteValue(JADEIniNames.SectionJadeThinClient, "SSLMethod", "<default>", _jadeIniPath);
             }
-            TlsMethod = IniStatic.IniReadValue(JADEIniNames.SectionJadeThinClient, "SSLMethod", "<default>", _jadeIniPath);
+            // The thin client section takes the app server's method read in LoadServerDetails, so a
+            // differing client entry never replaces the server's.
+            IniStatic.IniWriteValue(JADEIniNames.SectionJadeThinClient, "SSLMethod", TlsMethod, _jadeIniPath);
 
             // The key path defaults to the certificate PEM path, because after a merge one file
             // holds both the certificate and the key.
@@ -803,7 +805,7 @@ namespace BrasaTec.Common.Settings.JADE
             {
                 if (!CheckPropertyChanged(nameof(TlsMethod), ref _tlsMethod, ref value, false))
                     return;
-                // Written to both sections, so the client section read on the next load agrees.
+                // Written to both sections, so the thin clients use the server's method.
                 IniStatic.IniWriteValue(JADEIniNames.SectionJadeAppServer, "SSLMethod", _tlsMethod, _jadeIniPath);
                 IniStatic.IniWriteValue(JADEIniNames.SectionJadeThinClient, "SSLMethod", _tlsMethod, _jadeIniPath);
                 RaiseEventPropertyChanged(nameof(TlsMethod));
