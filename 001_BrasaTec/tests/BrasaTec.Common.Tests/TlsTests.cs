@@ -112,6 +112,9 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal(Environment.MachineName, server.Ini("BrasaTec.Tls", "ServerHostname"));
 			brasaTec.ServerThumbprint = "CD34";
 			Assert.Equal("CD34", server.Ini("BrasaTec.Tls", "ServerThumbprint"));
+			var otherBase = Path.Combine(server.BasePath, "other");
+			IniStatic.IniWriteValue("BrasaTec.Tls", "ServerHostname", "host2", JadeServerIO.GetJadeServerIniPathFromBase(otherBase));
+			Assert.Equal("host2", new TlsBrasaTec(otherBase).ServerHostname);
 
 			var thin = new TlsThin(server.IniPath);
 			thin.ClientCertPemFilePath = "client.pem";

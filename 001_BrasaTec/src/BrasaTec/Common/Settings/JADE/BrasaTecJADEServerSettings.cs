@@ -134,8 +134,8 @@ namespace BrasaTec.Common.Settings.JADE
         /// </summary>
         public TlsBrasaTec(string basePath)
         {
-            // The INI path is fixed here from the base path. Property setters write to this path,
-            // while LoadBrasaTecTls reads through JadeServerIO.GetJadeServerIniPath.
+            // The INI path is fixed here from the base path. LoadBrasaTecTls reads from this path
+            // and the property setters write to it.
             _basePath = basePath;
             _jadeIniPath = JadeServerIO.GetJadeServerIniPathFromBase(_basePath);
             _jadeVersion = JadeVersionUtil.GetJadeVersionMajor;
@@ -164,13 +164,13 @@ namespace BrasaTec.Common.Settings.JADE
             // The version key is read first and defaults to 0 when absent. An INI that never
             // stored it therefore reports BrasaTecTlsNeedMigration as long as
             // BrasaTecTlsIniVersionConst is above 0.
-            BrasaTecTlsIniVersion = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "BrasaTecTlsIniVersion", 0, JadeServerIO.GetJadeServerIniPath);
-            BrasaTecCustomTlsConfig = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "BrasaTecCustomTlsConfig", false, JadeServerIO.GetJadeServerIniPath);
-            ServerCertificateOnly = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerCertificateOnly", false, JadeServerIO.GetJadeServerIniPath);
+            BrasaTecTlsIniVersion = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "BrasaTecTlsIniVersion", 0, _jadeIniPath);
+            BrasaTecCustomTlsConfig = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "BrasaTecCustomTlsConfig", false, _jadeIniPath);
+            ServerCertificateOnly = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerCertificateOnly", false, _jadeIniPath);
             // When the key is missing, the local machine name is the fallback and is then saved as
             // ServerHostname.
-            ServerHostname = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerHostname", Environment.MachineName, JadeServerIO.GetJadeServerIniPath);
-            ServerDnsAddress = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerDnsAddress", "", JadeServerIO.GetJadeServerIniPath);
+            ServerHostname = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerHostname", Environment.MachineName, _jadeIniPath);
+            ServerDnsAddress = IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, "ServerDnsAddress", "", _jadeIniPath);
 
             // Each value is loaded through its property setter. Whenever the loaded value differs
             // from the field's initial value, the setter writes it back to the INI. With the keys
@@ -197,7 +197,7 @@ namespace BrasaTec.Common.Settings.JADE
         /// <param name="defaultValue">INI TLS Default value</param>
         /// <returns>INI TLS value</returns>
         internal string LoadBrasaTecTlsValue(string key, string defaultValue)
-            => IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, key, defaultValue, JadeServerIO.GetJadeServerIniPath);
+            => IniStatic.IniReadValue(JADEIniNames.SectionBrasaTecTls, key, defaultValue, _jadeIniPath);
 
         #endregion Init
 
