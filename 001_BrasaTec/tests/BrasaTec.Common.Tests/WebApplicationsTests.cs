@@ -25,6 +25,7 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal("3", rest.ApplicationCopies);
 			Assert.True(rest.EnableByDefault);
 			Assert.False(webApps.WebAppList[3].EnableByDefault);
+			Assert.Equal("WebEnabledForms", WebApplications.GetWebAppDetails("StockAgent", "WebSale").ApplicationType);
 		}
 
 		[Fact]

@@ -179,7 +179,7 @@ namespace BrasaTec.Common.Settings.JADE
                 new WebApp("Baker", "BakerServices", "WebServices", false),
 
                 new WebApp("Charolais", "SireSelector", "WebEnabledForms", true),
-                new WebApp("StockAgent", "WebSale", "WebEnabledForm", true),
+                new WebApp("StockAgent", "WebSale", "WebEnabledForms", true),
 
                 new WebApp("SSIlive", "RestfulJsonServiceLV", "WebServices", true) { ApplicationCopies = "3" },
                 new WebApp("SSIlive", "RestServiceLV", "RestServices", true) { ApplicationCopies = "3" },
