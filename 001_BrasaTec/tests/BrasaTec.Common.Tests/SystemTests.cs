@@ -163,5 +163,13 @@ namespace BrasaTec.Common.Tests
 			Assert.Equal("United States - en-us", table[1033]);
 			Assert.Equal("New Zealand - en-nz", table[0x1409]);
 		}
+
+		[Fact]
+		public void AWin32BoolIsTrueForAnyNonzeroValue()
+		{
+			Assert.True(new Windows.Win32.Foundation.BOOL(256));
+			Assert.True(new Windows.Win32.Foundation.BOOL(-1));
+			Assert.False(new Windows.Win32.Foundation.BOOL(0));
+		}
 	}
 }

@@ -27,10 +27,9 @@ public readonly struct BOOL
         this.value = value;
     }
 
-    public static unsafe implicit operator bool(BOOL value)
+    public static implicit operator bool(BOOL value)
     {
-        sbyte narrowed = checked((sbyte)value.value);
-        return *(byte*)&narrowed != 0;
+        return value.value != 0;
     }
 
     public static implicit operator BOOL(bool value) => new BOOL(value);
