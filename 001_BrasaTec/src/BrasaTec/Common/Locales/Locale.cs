@@ -38,10 +38,8 @@ public static class Locale
 				return true;
 
 			string schoolLocale = locales[currentLocaleInt];
-			// verifyLocale is looked up only after the current locale is found in the table, so an
-			// expected locale that is absent from the table is not covered by the ContainsKey
-			// check above.
-			string envVarLocale = locales[verifyLocale];
+			// An expected locale that is absent from the table is shown by its number.
+			string envVarLocale = locales.ContainsKey(verifyLocale) ? locales[verifyLocale] : $"{verifyLocale}";
 			System.Windows.Forms.MessageBox.Show("Error verifying Lang ID: " + envVarLocale + "\nThe current locale is detected as " + schoolLocale + "\nPlease fix your locale in the Regional Settings Control Panel before continuing.");
 		}
 		else
