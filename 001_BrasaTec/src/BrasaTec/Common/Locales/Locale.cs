@@ -30,13 +30,11 @@ public static class Locale
 		// matches the int keys of the table.
 		var currentLocaleInt = (int)currentLocale;
 
-		// An LCID missing from the table counts as a failure even when it equals verifyLocale,
-		// because the comparison is only reached inside this branch.
+		// A current locale equal to verifyLocale passes even when the table does not list it.
+		if (verifyLocale == currentLocaleInt)
+			return true;
 		if (locales.ContainsKey(currentLocaleInt))
 		{
-			if (verifyLocale == currentLocaleInt)
-				return true;
-
 			string schoolLocale = locales[currentLocaleInt];
 			// An expected locale that is absent from the table is shown by its number.
 			string envVarLocale = locales.ContainsKey(verifyLocale) ? locales[verifyLocale] : $"{verifyLocale}";
