@@ -73,7 +73,12 @@ namespace BrasaTec.Common.Service
 
 		internal void OnTimedEvent(object sender, ElapsedEventArgs e)
 		{
-			this.UpdateAllServiceStatus();
+			// A tick that overlaps a slow reload or sweep waits for it, so one pool thread at a time
+			// clears, fills and enumerates Services.
+			lock (this.Services)
+			{
+				this.UpdateAllServiceStatus();
+			}
 		}
 
 		public void LoadServices()
