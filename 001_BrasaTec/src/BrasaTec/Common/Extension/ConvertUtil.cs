@@ -18,8 +18,8 @@ namespace BrasaTec.Common.Extension
             if (split.Length >= 3)
             {
                 // The port is the third comma-separated field. If that field cannot be parsed, the
-                // result is 0, not defaultValue.
-                return split[2].ToInt(0);
+                // result is defaultValue.
+                return split[2].ToInt(defaultValue);
             }
 
             return port;
