@@ -59,6 +59,8 @@ namespace BrasaTec.Common.Network {
     /// </summary>
     public bool PortIsOpen {
       get {
+        // Each check starts clear, so HasError and ErrorMessage tell of the latest check alone.
+        ErrorMessage = string.Empty;
         if (string.IsNullOrEmpty(Hostname) || string.IsNullOrEmpty(Port)) {
           ErrorMessage = $"The server address and port could not be connected to.\r\nPlease check your settings are correct.";
           return false;
@@ -115,6 +117,7 @@ namespace BrasaTec.Common.Network {
     /// </summary>
     public bool SslPortIsOpen {
       get {
+        ErrorMessage = string.Empty;
         if (string.IsNullOrEmpty(Hostname) || string.IsNullOrEmpty(Port)) {
           ErrorMessage = $"The server address and port could not be connected to.\r\nPlease check your settings are correct.";
           return false;
