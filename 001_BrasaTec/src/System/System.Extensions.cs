@@ -262,11 +262,9 @@ namespace System
 	        if ( x == null && y == null) {
 		        return 0;
 	        }
-	        // When only one side is null the result is 1 whichever side it is, so the order is not
-	        // symmetric. Sorting mixed null and non-null values with this comparer can be
-	        // inconsistent.
+	        // Null sorts before any string, so swapping the sides swaps the sign.
 	        if ( x == null || y == null) {
-		        return 1;
+		        return x == null ? -1 : 1;
 	        }
 
 	        return string.Compare(x, y, StringComparison.InvariantCultureIgnoreCase);
