@@ -20,7 +20,7 @@ namespace System
 
         public static string SHA1(this byte[] data)
         {
-            var sha = new SHA1CryptoServiceProvider();
+            using var sha = new SHA1CryptoServiceProvider();
             var hash = sha.ComputeHash(data);
 
             var s = new StringBuilder(40);
