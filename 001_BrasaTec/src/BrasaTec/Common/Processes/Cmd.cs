@@ -140,10 +140,11 @@ namespace BrasaTec.Common.Processes
 
         return process.ExitCode;
       }
-      catch
+      catch (Exception e)
       {
-        // -2 is returned for any failure, including a program that could not be started, and
-        // cannot be told apart from a real exit code of -2.
+        // -2 is returned for any failure, including a program that could not be started; the
+        // log tells it apart from a real exit code of -2.
+        Log.ForContext<Cmd>().Warning(e, "Command process for executable {ExecutableName} failed", _exe ?? "cmd");
         return -2;
       }
     }
