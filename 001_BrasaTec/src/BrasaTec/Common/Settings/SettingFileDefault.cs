@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using BrasaTec.Common.Settings.JADE;
+using Serilog;
 
 namespace BrasaTec.Common.Settings
 {
@@ -39,13 +40,13 @@ namespace BrasaTec.Common.Settings
 				}
 				StreamWriter outfile = new StreamWriter(xmlPath);
 				outfile.Write(def);
-				// Any failure, including a write error, is swallowed, which can leave no file or a
-				// partial one.
+				// A failure, including a write error, is logged and can leave no file or a partial
+				// one.
 				outfile.Close();
 			}
-			catch
+			catch (Exception e)
 			{
-				// ignored
+				Log.Logger.Warning($"WebXml Exception: {e}");
 			}
 		}
 	}
