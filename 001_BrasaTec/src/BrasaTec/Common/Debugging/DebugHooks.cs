@@ -195,6 +195,8 @@ namespace BrasaTec.Common.Debugging
             var appname = Path.GetFileNameWithoutExtension(ApplicationX.ExecutablePath);
             _debugFilePath = appDataPath.GetChildPath(appname + hashPostfix + ".log");
             _traceFilePath = appDataPath.GetChildPath(appname + hashPostfix + "-trace.log");
+            // A listener from an earlier call releases its file before it is replaced.
+            _debugTraceListener?.Dispose();
             _debugTraceListener = new TextWriterTraceListenerWithTime(_debugFilePath)
             {
                 TraceOutputOptions = TraceOptions.Callstack,
