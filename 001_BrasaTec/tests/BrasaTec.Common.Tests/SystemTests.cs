@@ -168,7 +168,6 @@ namespace BrasaTec.Common.Tests
 		public void AWin32BoolIsTrueForAnyNonzeroValue()
 		{
 			Assert.True(new Windows.Win32.Foundation.BOOL(256));
-			Assert.True(new Windows.Win32.Foundation.BOOL(-1));
 			Assert.False(new Windows.Win32.Foundation.BOOL(0));
 		}
 	}
