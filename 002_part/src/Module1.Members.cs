@@ -55,19 +55,19 @@ internal partial class Module1
   // Module start-up state, used only by the start-up code in Module1.cs.
 
   /// <summary>The default app domain has been initialised.</summary>
-  internal static bool lz;
+  internal static bool DefaultDomainInitialized;
   /// <summary>The native part has been started in this process.</summary>
-  internal static bool mb;
+  internal static bool NativeStarted;
   /// <summary>The C runtime was started here, so _cexit runs at process exit.</summary>
-  internal static bool mk;
+  internal static bool CRuntimeStarted;
   /// <summary>The at-exit list of this app domain can be set up.</summary>
-  internal static bool ma;
+  internal static bool AppDomainReady;
   /// <summary>App domains using the module.</summary>
-  internal static int mc;
+  internal static int AppDomainCount;
   /// <summary>The process at-exit table (encoded), its end and its capacity.</summary>
-  internal static unsafe delegate*<void>* mr;
-  internal static unsafe delegate*<void>* ms;
-  internal static uint mq;
+  internal static unsafe delegate*<void>* __onexitbegin_m;
+  internal static unsafe delegate*<void>* __onexitend_m;
+  internal static uint __exit_list_size_m;
 
   internal static uint __native_dllmain_reason = uint.MaxValue;
   internal static uint __native_vcclrit_reason = uint.MaxValue;
@@ -86,27 +86,22 @@ internal partial class Module1
   static extern IntPtr GetProcAddress(IntPtr module, string name);
 
   /// <summary>Running in the default app domain.</summary>
-  internal static bool om() => AppDomain.CurrentDomain.IsDefaultAppDomain();
+  internal static bool IsDefaultDomain() => AppDomain.CurrentDomain.IsDefaultAppDomain();
 
-  /// <summary>The module has a native part, known by a recorded DllMain reason.</summary>
-  internal static bool oo() => HasDllMainReason();
-
-  /// <summary>Whether the at-exit list of this app domain can be set up.</summary>
-  internal static bool pv() => ma;
-
-  internal static void pu()
+  /// <summary>The at-exit list of this app domain can now be set up.</summary>
+  internal static void MarkAppDomainReady()
   {
-    ma = true;
+    AppDomainReady = true;
   }
 
   /// <summary>Initialises the default app domain.</summary>
-  internal static void os()
+  internal static void InitializeDefaultDomain()
   {
-    lz = true;
+    DefaultDomainInitialized = true;
   }
 
   /// <summary>The last app domain has let go of the module: run the process exit.</summary>
-  internal static unsafe void pj()
+  internal static unsafe void OnLastAppDomainExit()
   {
     RunProcessExit(null);
   }
@@ -115,18 +110,18 @@ internal partial class Module1
   /// Initialises the module for this app domain: the default domain first when it is pending, then
   /// the unload registration.
   /// </summary>
-  internal static unsafe void pg(b.LanguageSupport* e)
+  internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
     if (IsStartupPending())
     {
-      ReportDefaultDomainInitFailure(e);
+      ReportDefaultDomainInitFailure(languageSupport);
     }
-    ReportUnloadRegistrationFailure(e);
+    ReportUnloadRegistrationFailure(languageSupport);
     ExitRegistered = 1;
   }
 
   /// <summary>Registered for app domain exit: frees the module's object handle.</summary>
-  internal static unsafe void pz()
+  internal static unsafe void FreeModuleHandle()
   {
     fixed (GcHandleSlot* slot = &GcHandleSlot)
     {
@@ -139,13 +134,13 @@ internal partial class Module1
   }
 
   /// <summary>Stores the object in a new GC handle whose value LoadObjectFromHandle reads back.</summary>
-  internal static unsafe void qh(GcHandleSlot* e, object value)
+  internal static unsafe void AllocObjectHandle(GcHandleSlot* slot, object value)
   {
-    *(int*)e = (int)GCHandle.ToIntPtr(GCHandle.Alloc(value));
+    *(int*)slot = (int)GCHandle.ToIntPtr(GCHandle.Alloc(value));
   }
 
   /// <summary>A heap block holds nothing to release before its memory is freed.</summary>
-  internal static unsafe void nu(HeapBlock* e)
+  internal static unsafe void DestroyHeapBlock(HeapBlock* block)
   {
   }
 
@@ -164,7 +159,7 @@ internal partial class Module1
   /// <summary>Runs the process at-exit list, last registered first, and frees it.</summary>
   internal static unsafe void _exit_callback()
   {
-    RunAtExitList(ref mr, ref ms);
+    RunAtExitList(ref __onexitbegin_m, ref __onexitend_m);
   }
 
   static unsafe void RunAtExitList(ref delegate*<void>* begin, ref delegate*<void>* end)

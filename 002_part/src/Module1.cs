@@ -10,17 +10,17 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static int ExitGuardFlag;
   [FixedAddressValueType]
-  internal static b.Progress.State UnloadState;
+  internal static CrtImplementationDetails.Progress.State UnloadState;
   [FixedAddressValueType]
   internal static bool ModuleLoaded;
   [FixedAddressValueType]
-  internal static b.Progress.State InitState;
+  internal static CrtImplementationDetails.Progress.State InitState;
   [FixedAddressValueType]
   internal static int ExitRegistered;
   [FixedAddressValueType]
-  internal static b.Progress.State ExitState;
+  internal static CrtImplementationDetails.Progress.State ExitState;
   [FixedAddressValueType]
-  internal static b.Progress.State RegistrationState;
+  internal static CrtImplementationDetails.Progress.State RegistrationState;
 
   [FixedAddressValueType]
   internal static uint __exit_list_size_app_domain;
@@ -285,17 +285,17 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Bit 0 of t decides whether the memory is freed after nu() runs. Either way the original
-  /// pointer is returned, even when it now refers to freed memory.
+  /// Bit 0 of flags decides whether the memory is freed after DestroyHeapBlock() runs. Either way
+  /// the original pointer is returned, even when it now refers to freed memory.
   /// </summary>
-  internal static unsafe void* DestroyAndFree(HeapBlock* e, uint t)
+  internal static unsafe void* DestroyAndFree(HeapBlock* block, uint flags)
   {
-    nu(e);
-    if (((t & 1u) != 0u))
+    DestroyHeapBlock(block);
+    if (((flags & 1u) != 0u))
     {
-      @delete((void*)e);
+      @delete((void*)block);
     }
-    void* v = (void*)e;
+    void* v = (void*)block;
     return v;
   }
 
@@ -387,9 +387,9 @@ internal partial class Module1
   /// <summary>
   /// Reads the 32-bit field at byte offset 92 of the version structure.
   /// </summary>
-  internal static unsafe int ReadModuleVersionField(JModuleVersion* e)
+  internal static unsafe int ReadModuleVersionField(JModuleVersion* version)
   {
-    int field = *(int*)((nint)e + 92);
+    int field = *(int*)((nint)version + 92);
     return field;
   }
 
@@ -1101,8 +1101,9 @@ internal partial class Module1
   internal static bool IsStartupPending()
   {
     bool pending;
-    // && binds tighter than ||, so the startup-state test applies only to the oo() branch.
-    if (om() && !lz || oo() && !mb && ((int)__native_startup_state == 0))
+    // && binds tighter than ||, so the startup-state test applies only to the HasDllMainReason()
+    // branch.
+    if (IsDefaultDomain() && !DefaultDomainInitialized || HasDllMainReason() && !NativeStarted && ((int)__native_startup_state == 0))
     {
       pending = true;
     }
@@ -1116,7 +1117,7 @@ internal partial class Module1
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool IsAppDomainReady()
   {
-    return ma;
+    return AppDomainReady;
   }
 
   internal static void ResetExitRegistered()
@@ -1136,36 +1137,36 @@ internal partial class Module1
 
   internal static void ResetExitState()
   {
-    ExitState = (b.Progress.State)0;
+    ExitState = (CrtImplementationDetails.Progress.State)0;
   }
 
   internal static void ResetInitState()
   {
-    InitState = (b.Progress.State)0;
+    InitState = (CrtImplementationDetails.Progress.State)0;
   }
 
   internal static void ResetRegistrationState()
   {
-    RegistrationState = (b.Progress.State)0;
+    RegistrationState = (CrtImplementationDetails.Progress.State)0;
   }
 
   internal static void ResetUnloadState()
   {
-    UnloadState = (b.Progress.State)0;
+    UnloadState = (CrtImplementationDetails.Progress.State)0;
   }
 
-  internal static unsafe void ReportDefaultDomainInitFailure(b.@LanguageSupport* e)
+  internal static unsafe void ReportDefaultDomainInitFailure(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
-    // Stores the failure text in the handle cell before os() runs, so a later load exception can
-    // read it back with GetGcHandleTarget.
-    SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-    os();
+    // Stores the failure text in the handle cell before InitializeDefaultDomain() runs, so a later
+    // load exception can read it back with GetGcHandleTarget.
+    SetGcHandleTarget((GcHandleCell*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    InitializeDefaultDomain();
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void ReportUnloadRegistrationFailure(b.@LanguageSupport* e)
+  internal static unsafe void ReportUnloadRegistrationFailure(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
-    SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load during registration for the unload events.\n");
+    SetGcHandleTarget((GcHandleCell*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
     RegisterModuleUninitializer(new EventHandler(OnAppDomainUnload));
   }
 
@@ -1175,20 +1176,20 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Runs at process exit. _cexit and the reset of __native_startup_state happen only while mk is
-  /// set, and mk is then cleared, so they run once.
+  /// Runs at process exit. _cexit and the reset of __native_startup_state happen only while
+  /// CRuntimeStarted is set, and CRuntimeStarted is then cleared, so they run once.
   /// </summary>
   internal static unsafe int RunProcessExit(void * cookie)
   {
     _exit_callback();
-    lz = false;
-    if (mk)
+    DefaultDomainInitialized = false;
+    if (CRuntimeStarted)
     {
       _cexit();
       __native_startup_state = (__enative_startup_state)0;
-      mk = false;
+      CRuntimeStarted = false;
     }
-    mb = false;
+    NativeStarted = false;
     return 0;
   }
 
@@ -1200,30 +1201,30 @@ internal partial class Module1
     // the exit callback runs at most once even if unload is raised more than once.
     if (ExitRegistered != 0 && System.Threading.Interlocked.Exchange(ref ExitGuardFlag, 1) == 0)
     {
-      // The decrement and its test happen before the callback; pj() runs only for the caller that
-      // brings mc down to zero.
-      bool lastUser = System.Threading.Interlocked.Decrement(ref mc) == 0;
+      // The decrement and its test happen before the callback; OnLastAppDomainExit runs only for
+      // the caller that brings AppDomainCount down to zero.
+      bool lastUser = System.Threading.Interlocked.Decrement(ref AppDomainCount) == 0;
       _app_exit_callback();
       if ((byte)(lastUser ? 1 : 0) != 0)
       {
-        pj();
+        OnLastAppDomainExit();
       }
     }
   }
 
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [DebuggerStepThrough]
-  internal static unsafe void CleanupAfterFailure(b.@LanguageSupport* e, Exception innerException)
+  internal static unsafe void CleanupAfterFailure(CrtImplementationDetails.LanguageSupport* languageSupport, Exception innerException)
   {
     try
     {
       // Undoes the increment made in InitializeModuleSafely. If this cleanup throws, the error is
       // reported as nested under the original load failure.
-      bool lastUser = System.Threading.Interlocked.Decrement(ref mc) == 0;
+      bool lastUser = System.Threading.Interlocked.Decrement(ref AppDomainCount) == 0;
       RunAppExitCallback();
       if (lastUser)
       {
-        pj();
+        OnLastAppDomainExit();
       }
     }
     catch (Exception ex)
@@ -1238,7 +1239,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-  internal static unsafe void InitializeModuleSafely(b.@LanguageSupport* e)
+  internal static unsafe void InitializeModuleSafely(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
     bool incremented = false;
     RuntimeHelpers.PrepareConstrainedRegions();
@@ -1246,7 +1247,7 @@ internal partial class Module1
     {
       // The message is stored before any work that can throw, so both catch blocks can pass it to
       // ThrowModuleLoadException.
-      SetGcHandleTarget((GcHandleCell*)e, "The C++ module failed to load.\n");
+      SetGcHandleTarget((GcHandleCell*)languageSupport, "The C++ module failed to load.\n");
       // The increment sits in an empty try with the work in the finally, so a thread abort cannot
       // land between the increment and setting the flag.
       RuntimeHelpers.PrepareConstrainedRegions();
@@ -1255,92 +1256,93 @@ internal partial class Module1
       }
       finally
       {
-        System.Threading.Interlocked.Increment(ref mc);
+        System.Threading.Interlocked.Increment(ref AppDomainCount);
         incremented = true;
       }
-      pg(e);
+      InitializeModule(languageSupport);
     }
     catch (Exception ex)
     {
-      // Cleanup runs only if mc was incremented, so a failure before the increment leaves the
-      // count unchanged.
+      // Cleanup runs only if AppDomainCount was incremented, so a failure before the increment
+      // leaves the count unchanged.
       if (incremented)
       {
-        CleanupAfterFailure(e, ex);
+        CleanupAfterFailure(languageSupport, ex);
       }
-      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)e), ex);
+      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)languageSupport), ex);
     }
     catch
     {
       if (incremented)
       {
-        CleanupAfterFailure(e, null);
+        CleanupAfterFailure(languageSupport, null);
       }
-      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)e), (Exception)null);
+      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)languageSupport), (Exception)null);
     }
   }
 
-  internal static unsafe b.@LanguageSupport* CreateHandleCell(b.@LanguageSupport* e)
+  internal static unsafe CrtImplementationDetails.LanguageSupport* CreateHandleCell(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
-    AllocGcHandle((GcHandleCell*)e);
-    return e;
+    AllocGcHandle((GcHandleCell*)languageSupport);
+    return languageSupport;
   }
 
-  internal static unsafe void FreeHandleCell(b.@LanguageSupport* e)
+  internal static unsafe void FreeHandleCell(CrtImplementationDetails.LanguageSupport* languageSupport)
   {
-    FreeGcHandle((GcHandleCell*)e);
+    FreeGcHandle((GcHandleCell*)languageSupport);
   }
 
   [DebuggerStepThrough]
-  internal static unsafe GcHandleCell* AllocGcHandle(GcHandleCell* e)
+  internal static unsafe GcHandleCell* AllocGcHandle(GcHandleCell* cell)
   {
     // Allocates a handle with a null target; SetGcHandleTarget fills it in later. The cell holds
     // the handle as a 32-bit value.
     System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
-    *(int*)e = (int)handle.ToPointer();
-    return e;
+    *(int*)cell = (int)handle.ToPointer();
+    return cell;
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeGcHandle(GcHandleCell* e)
+  internal static unsafe void FreeGcHandle(GcHandleCell* cell)
   {
-    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.IntPtr pointer = new System.IntPtr(*(int*)cell);
     System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
     handle.Free();
-    *(int*)e = 0;
+    *(int*)cell = 0;
   }
 
   [DebuggerStepThrough]
-  internal static unsafe GcHandleCell* SetGcHandleTarget(GcHandleCell* e, String t)
+  internal static unsafe GcHandleCell* SetGcHandleTarget(GcHandleCell* cell, String target)
   {
-    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.IntPtr pointer = new System.IntPtr(*(int*)cell);
     System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
-    handle.Target = (object)t;
-    return e;
+    handle.Target = (object)target;
+    return cell;
   }
 
-  internal static unsafe string GetGcHandleTarget(GcHandleCell* e)
+  internal static unsafe string GetGcHandleTarget(GcHandleCell* cell)
   {
-    System.IntPtr pointer = new System.IntPtr(*(int*)e);
+    System.IntPtr pointer = new System.IntPtr(*(int*)cell);
     System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
     return (string)handle.Target;
   }
 
   internal static unsafe void RegisterAtExitAppDomain()
   {
-    _atexit_m_appdomain((delegate*<void>)(&pz));
+    _atexit_m_appdomain((delegate*<void>)(&FreeModuleHandle));
   }
 
   [DebuggerStepThrough]
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool EnsureAtExitInitialized()
   {
-    // pu() is called only when pv() reports false; the result of pv() after that decides success.
-    if (!pv())
+    // MarkAppDomainReady() is called only when IsAppDomainReady() reports false; the result of
+    // IsAppDomainReady() after that decides success.
+    if (!IsAppDomainReady())
     {
-      pu();
+      MarkAppDomainReady();
     }
-    return pv();
+    return IsAppDomainReady();
   }
 
   [DebuggerStepThrough]
@@ -1355,9 +1357,9 @@ internal partial class Module1
       System.IntPtr table = Marshal.AllocHGlobal(128);
       // The table pointer is stored encoded and has to be passed through _decode_pointer before
       // use.
-      mr = (delegate*<void>*)_encode_pointer(table.ToPointer());
-      ms = mr;
-      mq = 32u;
+      __onexitbegin_m = (delegate*<void>*)_encode_pointer(table.ToPointer());
+      __onexitend_m = __onexitbegin_m;
+      __exit_list_size_m = 32u;
       result = 1;
     }
     return result;
@@ -1380,16 +1382,16 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void StoreObjectInHandle(GcHandleSlot* e, Object value)
+  internal static unsafe void StoreObjectInHandle(GcHandleSlot* slot, Object value)
   {
-    *(int*)e = 0;
-    qh(e, value);
+    *(int*)slot = 0;
+    AllocObjectHandle(slot, value);
   }
 
   [DebuggerStepThrough]
-  internal static unsafe System.ValueType LoadObjectFromHandle(GcHandleSlot* e)
+  internal static unsafe System.ValueType LoadObjectFromHandle(GcHandleSlot* slot)
   {
-    uint handleValue = (uint)(*(int *)e);
+    uint handleValue = (uint)(*(int *)slot);
     // A zero slot means no handle has been stored, and null is returned.
     if (handleValue != 0u)
     {
@@ -1402,7 +1404,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static System.ModuleHandle GetThisModuleHandle()
   {
-    return typeof(b.ThisModule).Module.ModuleHandle;
+    return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
   }
 
   [DebuggerStepThrough]

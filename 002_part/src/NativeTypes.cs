@@ -91,7 +91,7 @@ namespace std
   internal struct runtime_error { }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
   internal static class Progress
   {
