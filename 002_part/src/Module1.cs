@@ -179,14 +179,12 @@ internal partial class Module1
   {
     // The message string object sits 12 bytes into the exception object. This assumes the 32-bit
     // native layout.
-    var message = StdStringCStr((StdStringBase*)((nint)e + 12));
-    return message;
+    return StdStringCStr((StdStringBase*)((nint)e + 12));
   }
 
   internal static unsafe sbyte* GetRuntimeErrorMessage(@std.runtime_error* e)
   {
-    var message = StdStringCStr((StdStringBase*)((nint)e + 12));
-    return message;
+    return StdStringCStr((StdStringBase*)((nint)e + 12));
   }
 
   /// <summary>
@@ -195,20 +193,10 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int paramSetBoolean(ShortDskParam* param, [MarshalAs(UnmanagedType.U1)] bool value, byte usage)
   {
-    *(short*)param = (short)7;
+    *(short*)param = 7;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
-    int flag;
-    if (value)
-    {
-      flag = 1;
-    }
-    else
-    {
-      flag = 0;
-    }
-    *(sbyte*)((nint)param + 8) = (sbyte)flag;
-    int result = 0;
-    return result;
+    *(sbyte*)((nint)param + 8) = (sbyte)(value ? 1 : 0);
+    return 0;
   }
 
   /// <summary>
@@ -217,20 +205,18 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int paramSetCString(ShortDskParam* param, sbyte* pValue, byte usage)
   {
-    *(short*)param = (short)1;
+    *(short*)param = 1;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(int*)((nint)param + 8) = (int)pValue;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetInteger(ShortDskParam* param, int value, byte usage)
   {
-    *(short*)param = (short)4;
+    *(short*)param = 4;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(int*)((nint)param + 8) = value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   /// <summary>
@@ -239,11 +225,10 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int paramSetInteger(ShortDskParam* param, uint value, byte usage)
   {
-    *(short*)param = (short)4;
+    *(short*)param = 4;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(int*)((nint)param + 8) = (int)value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   /// <summary>
@@ -253,12 +238,11 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int paramSetParameter(DskParam* param, ushort index, DskParam* pValue, byte usage)
   {
-    *(short*)param = (short)30;
+    *(short*)param = 30;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(ushort*)((nint)param + 8) = index;
-    *(int*)((nint)param + 16 + (int)(index - (ushort)1) * 4) = (int)pValue;
-    int result = 0;
-    return result;
+    *(int*)((nint)param + 16 + (index - 1) * 4) = (int)pValue;
+    return 0;
   }
 
   /// <summary>
@@ -266,22 +250,20 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int paramSetParamList(DskParam* param, ShortDskParam* p1, ShortDskParam* p2, byte usage)
   {
-    *(short*)param = (short)30;
+    *(short*)param = 30;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
-    *(short*)((nint)param + 8) = (short)2;
+    *(short*)((nint)param + 8) = 2;
     *(int*)((nint)param + 16) = (int)p1;
     *(int*)((nint)param + 20) = (int)p2;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetHandle(ShortDskParam* param, void* value, byte usage)
   {
-    *(short*)param = (short)29;
+    *(short*)param = 29;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(int*)((nint)param + 8) = (int)value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   /// <summary>
@@ -291,36 +273,24 @@ internal partial class Module1
   internal static unsafe void* DestroyAndFree(HeapBlock* block, uint flags)
   {
     DestroyHeapBlock(block);
-    if (((flags & 1u) != 0u))
+    if ((flags & 1u) != 0u)
     {
-      @delete((void*)block);
+      @delete(block);
     }
-    void* v = (void*)block;
-    return v;
+    return block;
   }
 
   internal static unsafe sbyte* intlStrcpy(sbyte* str1, sbyte* str2)
   {
-    sbyte* v = lstrcpyA(str1, str2);
-    return v;
+    return lstrcpyA(str1, str2);
   }
 
   internal static unsafe int paramSetBoolean(DskParam* param, [MarshalAs(UnmanagedType.U1)] bool value, byte usage)
   {
-    *(short*)param = (short)7;
+    *(short*)param = 7;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
-    int flag;
-    if (value)
-    {
-      flag = 1;
-    }
-    else
-    {
-      flag = 0;
-    }
-    *(sbyte*)((nint)param + 8) = (sbyte)flag;
-    int result = 0;
-    return result;
+    *(sbyte*)((nint)param + 8) = (sbyte)(value ? 1 : 0);
+    return 0;
   }
 
   internal static unsafe int paramSetByte(DskParam* param, byte value, byte usage)
@@ -328,60 +298,45 @@ internal partial class Module1
     *(short*)param = 52;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(sbyte*)((nint)param + 8) = (sbyte)value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetCharacter(DskParam* param, sbyte value, byte usage)
   {
-    *(short*)param = (short)6;
+    *(short*)param = 6;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(sbyte*)((nint)param + 8) = value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetInteger(DskParam* param, int value, byte usage)
   {
-    *(short*)param = (short)4;
+    *(short*)param = 4;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
-    *(int*)((nint)param + 8) = (int)value;
-    int result = 0;
-    return result;
+    *(int*)((nint)param + 8) = value;
+    return 0;
   }
 
   internal static unsafe int paramSetInteger64(DskParam* param, long value, byte usage)
   {
-    *(short*)param = (short)42;
+    *(short*)param = 42;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(long*)((nint)param + 8) = value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetReal(DskParam* param, double value, byte usage)
   {
-    *(short*)param = (short)21;
+    *(short*)param = 21;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(double*)((nint)param + 8) = value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool isTrue(sbyte value)
   {
-    int flag;
-    if (value != 0)
-    {
-      flag = 1;
-    }
-    else
-    {
-      flag = 0;
-    }
-    bool result = (byte)flag != 0;
-    return result;
+    return value != 0;
   }
 
   /// <summary>
@@ -389,8 +344,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int ReadModuleVersionField(JModuleVersion* version)
   {
-    int field = *(int*)((nint)version + 92);
-    return field;
+    return *(int*)((nint)version + 92);
   }
 
   /// <summary>
@@ -402,89 +356,51 @@ internal partial class Module1
   {
     var code1 = System.Type.GetTypeCode(type1);
     bool result;
-    if ((object)type1 == (object)type2)
+    if (type1 == type2)
     {
       result = true;
     }
     else
     {
-      bool bothPrimitive;
-      if (type1.IsPrimitive)
-      {
-        bothPrimitive = type2.IsPrimitive;
-      }
-      else
-      {
-        bothPrimitive = false;
-      }
-      if (!(bothPrimitive))
+      if (!(type1.IsPrimitive && type2.IsPrimitive))
       {
         result = false;
       }
       else
       {
         var code2 = System.Type.GetTypeCode(type2);
-        if ((TypeCode)code1 == (TypeCode)code2)
+        if (code1 == code2)
         {
           result = true;
         }
-        else if ((TypeCode)code1 == (TypeCode)TypeCode.Byte)
+        else if (code1 == TypeCode.Byte)
         {
-          if ((TypeCode)code2 == (TypeCode)TypeCode.SByte)
-          {
-            result = true;
-          }
-          else
-          {
-            result = false;
-          }
+          result = code2 == TypeCode.SByte;
         }
-        else if ((TypeCode)code1 == (TypeCode)TypeCode.Int32)
+        else if (code1 == TypeCode.Int32)
         {
-          // TypeCode values 7 and 8 are Int16 and UInt16. Codes below 7 are rejected; above 8,
-          // only UInt32 (10) is accepted, which means Int32 itself (9) is never reached here
-          // because equal codes returned true earlier.
-          if ((byte)code2 < 7u)
+          // Codes below Int16 are rejected; above UInt16, only UInt32 is accepted, which means
+          // Int32 itself is never reached here because equal codes returned true earlier.
+          if (code2 < TypeCode.Int16)
           {
             result = false;
           }
-          else if ((byte)code2 > 8u)
+          else if (code2 > TypeCode.UInt16)
           {
-            if ((TypeCode)code2 == (TypeCode)TypeCode.UInt32)
-            {
-              result = true;
-            }
-            else
-            {
-              result = false;
-            }
+            result = code2 == TypeCode.UInt32;
           }
           else
           {
             result = true;
           }
         }
-        else if ((TypeCode)code1 == (TypeCode)TypeCode.Int64)
+        else if (code1 == TypeCode.Int64)
         {
-          if ((TypeCode)code2 == (TypeCode)TypeCode.UInt64)
-          {
-            result = true;
-          }
-          else
-          {
-            result = false;
-          }
+          result = code2 == TypeCode.UInt64;
         }
-        else if ((TypeCode)code1 == (TypeCode)TypeCode.Double)
+        else if (code1 == TypeCode.Double)
         {
-          if ((TypeCode)code2 == (TypeCode)TypeCode.Single)
-          {
-            result = true;
-          }
-          else
-          {
-            result = false;
-          }
+          result = code2 == TypeCode.Single;
         }
         else
         {
@@ -497,17 +413,13 @@ internal partial class Module1
 
   internal static unsafe string ConvertToString(sbyte* pStr)
   {
-    string text = Marshal.PtrToStringAnsi((IntPtr)((void*)pStr));
-    return text;
+    return Marshal.PtrToStringAnsi((IntPtr)pStr);
   }
 
   internal static System.Windows.FrameworkElement FindControlByType(Type typ, Object start)
   {
     System.Windows.FrameworkElement element = null;
     System.Windows.FrameworkElement parent = null;
-    System.Collections.IEnumerable children = null;
-    System.Collections.IEnumerator enumerator = null;
-    Object child = null;
     if (start == null)
     {
       return null;
@@ -517,7 +429,7 @@ internal partial class Module1
     if (start.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
     {
       element = (System.Windows.FrameworkElement)start;
-      if ((object)element.GetType() == (object)typ)
+      if (element.GetType() == typ)
       {
         return element;
       }
@@ -525,28 +437,18 @@ internal partial class Module1
     if (start is System.Windows.FrameworkElement)
     {
       parent = start as System.Windows.FrameworkElement;
-      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
-      enumerator = children.GetEnumerator();
-      try
+      foreach (Object child in System.Windows.LogicalTreeHelper.GetChildren(parent))
       {
-        while (enumerator.MoveNext())
+        // Only UIElement children are searched. Strings and other non-element logical children
+        // are skipped.
+        if (child is System.Windows.UIElement)
         {
-          child = enumerator.Current;
-          // Only UIElement children are searched. Strings and other non-element logical children
-          // are skipped.
-          if (child is System.Windows.UIElement)
+          element = FindControlByType(typ, child);
+          if (element != null)
           {
-            element = FindControlByType(typ, child);
-            if (element != null)
-            {
-              return element;
-            }
+            return element;
           }
         }
-      }
-      finally
-      {
-        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
       }
     }
     return null;
@@ -557,9 +459,6 @@ internal partial class Module1
     System.Windows.Controls.Control control = null;
     System.Windows.Controls.Control found = null;
     System.Windows.DependencyObject parent = null;
-    System.Collections.IEnumerable children = null;
-    System.Collections.IEnumerator enumerator = null;
-    Object child = null;
     // obj must not be null; there is no null check here, unlike in the other searches.
     if (obj.GetType().IsSubclassOf(typeof(System.Windows.Controls.Control)))
     {
@@ -572,23 +471,13 @@ internal partial class Module1
     if (obj.GetType().IsSubclassOf(typeof(System.Windows.DependencyObject)))
     {
       parent = (System.Windows.DependencyObject)obj;
-      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
-      enumerator = children.GetEnumerator();
-      try
+      foreach (Object child in System.Windows.LogicalTreeHelper.GetChildren(parent))
       {
-        while (enumerator.MoveNext())
+        found = FindFocus(child);
+        if (found != null)
         {
-          child = enumerator.Current;
-          found = FindFocus(child);
-          if (found != null)
-          {
-            return found;
-          }
+          return found;
         }
-      }
-      finally
-      {
-        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
       }
     }
     return null;
@@ -603,9 +492,6 @@ internal partial class Module1
   {
     System.Windows.FrameworkElement element = null;
     Object named = null;
-    System.Collections.IEnumerable children = null;
-    System.Collections.IEnumerator enumerator = null;
-    Object child = null;
     if (visual == null)
     {
       return null;
@@ -625,23 +511,13 @@ internal partial class Module1
         element = (System.Windows.FrameworkElement)named;
         return element;
       }
-      children = System.Windows.LogicalTreeHelper.GetChildren(element);
-      enumerator = children.GetEnumerator();
-      try
+      foreach (Object child in System.Windows.LogicalTreeHelper.GetChildren(element))
       {
-        while (enumerator.MoveNext())
+        element = FindLogicalName(name, child);
+        if (element != null)
         {
-          child = enumerator.Current;
-          element = FindLogicalName(name, child);
-          if (element != null)
-          {
-            return element;
-          }
+          return element;
         }
-      }
-      finally
-      {
-        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
       }
     }
     return null;
@@ -667,14 +543,11 @@ internal partial class Module1
     System.Windows.Controls.Control control = null;
     int tabIndex;
     System.Windows.DependencyObject parent = null;
-    System.Collections.IEnumerable children = null;
-    System.Collections.IEnumerator enumerator = null;
-    Object child = null;
     // Once the focus object is passed, a backward search that has already settled on a control
     // with the same tab index as the focus stops.
     if (obj == focus)
     {
-      *(sbyte*)bPassedFocus = 1;
+      *bPassedFocus = true;
       if ((*nextFocus != null) && (!bForward) && (startIndx == (*endIndx)))
       {
         return true;
@@ -686,7 +559,7 @@ internal partial class Module1
       var controlType = control.GetType();
       // A candidate must be a focusable tab stop and must not be a ListBoxItem or derived from
       // one.
-      if ((control.IsTabStop && control.Focusable) && ((object)controlType != (object)typeof(System.Windows.Controls.ListBoxItem)) && !control.GetType().IsSubclassOf(typeof(System.Windows.Controls.ListBoxItem)))
+      if ((control.IsTabStop && control.Focusable) && (controlType != typeof(System.Windows.Controls.ListBoxItem)) && !control.GetType().IsSubclassOf(typeof(System.Windows.Controls.ListBoxItem)))
       {
         tabIndex = control.TabIndex;
         // A TabIndex of int.MaxValue, the WPF default for unset, is treated as 0.
@@ -703,7 +576,7 @@ internal partial class Module1
             *nextFocus = control;
             *endIndx = tabIndex;
           }
-          if ((tabIndex == startIndx) && (*(sbyte*)bPassedFocus != 0))
+          if ((tabIndex == startIndx) && *bPassedFocus)
           {
             *nextFocus = control;
             *endIndx = tabIndex;
@@ -719,7 +592,7 @@ internal partial class Module1
             *nextFocus = control;
             *endIndx = tabIndex;
           }
-          if ((tabIndex == startIndx) && (*(sbyte*)bPassedFocus == 0))
+          if ((tabIndex == startIndx) && !*bPassedFocus)
           {
             *nextFocus = control;
             *endIndx = tabIndex;
@@ -730,22 +603,12 @@ internal partial class Module1
     if (obj.GetType().IsSubclassOf(typeof(System.Windows.DependencyObject)))
     {
       parent = (System.Windows.DependencyObject)obj;
-      children = System.Windows.LogicalTreeHelper.GetChildren(parent);
-      enumerator = children.GetEnumerator();
-      try
+      foreach (Object child in System.Windows.LogicalTreeHelper.GetChildren(parent))
       {
-        while (enumerator.MoveNext())
+        if (FindNextFocus(focus, child, bForward, startIndx, endIndx, nextFocus, bPassedFocus))
         {
-          child = enumerator.Current;
-          if (FindNextFocus(focus, child, bForward, startIndx, endIndx, nextFocus, bPassedFocus))
-          {
-            return true;
-          }
+          return true;
         }
-      }
-      finally
-      {
-        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
       }
     }
     return false;
@@ -777,10 +640,6 @@ internal partial class Module1
     {
       parent = System.Windows.LogicalTreeHelper.GetParent((System.Windows.DependencyObject)source);
     }
-    else
-    {
-      parent = null;
-    }
     if (parent == null)
     {
       return null;
@@ -791,28 +650,15 @@ internal partial class Module1
   internal static void ListLogicalTree(Object obj, int indent)
   {
     System.Windows.FrameworkElement element = null;
-    System.Collections.IEnumerable children = null;
-    System.Collections.IEnumerator enumerator = null;
-    Object child = null;
     // Non-FrameworkElement logical children, such as strings, are listed by type only and not
     // descended into.
     if (obj.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
     {
       element = (System.Windows.FrameworkElement)obj;
-      ListEntry(("Logical Type: " + ((object)element.GetType() + (", Name: " + element.Name))), indent);
-      children = System.Windows.LogicalTreeHelper.GetChildren(element);
-      enumerator = children.GetEnumerator();
-      try
+      ListEntry("Logical Type: " + element.GetType() + ", Name: " + element.Name, indent);
+      foreach (Object child in System.Windows.LogicalTreeHelper.GetChildren(element))
       {
-        while (enumerator.MoveNext())
-        {
-          child = enumerator.Current;
-          ListLogicalTree(child, indent + 1);
-        }
-      }
-      finally
-      {
-        if (enumerator is IDisposable) { (enumerator as IDisposable).Dispose(); }
+        ListLogicalTree(child, indent + 1);
       }
     }
     else
@@ -823,35 +669,23 @@ internal partial class Module1
 
   internal static void ListVisualTree(System.Windows.Media.Visual v, int indent)
   {
-    int index;
     string name = null;
     if (v.GetType().IsSubclassOf(typeof(System.Windows.FrameworkElement)))
     {
-      name = ((System.Windows.FrameworkElement)((object)v)).Name;
+      name = ((System.Windows.FrameworkElement)v).Name;
     }
-    string nameText;
-    if (name != null)
-    {
-      nameText = ", Name: " + name;
-    }
-    else
-    {
-      nameText = "";
-    }
-    ListEntry(("Visual Type: " + v.GetType().ToString()) + nameText, indent);
-    index = 0;
+    string nameText = name != null ? ", Name: " + name : "";
+    ListEntry("Visual Type: " + v.GetType() + nameText, indent);
     // The child count is read again on every pass of the loop.
-    while (index < System.Windows.Media.VisualTreeHelper.GetChildrenCount(v))
+    for (int index = 0; index < System.Windows.Media.VisualTreeHelper.GetChildrenCount(v); index++)
     {
       ListVisualTree((System.Windows.Media.Visual)System.Windows.Media.VisualTreeHelper.GetChild(v, index), indent + 1);
-      index += 1;
     }
   }
 
   internal static unsafe uint jomGetMemorySpaceId()
   {
-    uint spaceId = (uint)(*(int *)__imp_jomutilMemorySpaceId);
-    return spaceId;
+    return (uint)(*(int *)__imp_jomutilMemorySpaceId);
   }
 
   internal static unsafe int setDskMemoryAddress(DskMemoryAddress* memaddr, void* pAddrs, uint memSpaceId)
@@ -870,8 +704,7 @@ internal partial class Module1
     *(int*)((nint)memaddr + 8) = (int)spaceId;
     *(long*)memaddr = 0L;
     *(int*)memaddr = (int)pAddrs;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   /// <summary>
@@ -885,18 +718,8 @@ internal partial class Module1
     *(int*)((nint)param + 8) = (int)pValue;
     *(int*)((nint)param + 20) = (int)length;
     *(int*)((nint)param + 16) = (int)offset;
-    uint max;
-    if (maxLength != 0u)
-    {
-      max = maxLength;
-    }
-    else
-    {
-      max = length;
-    }
-    *(int*)((nint)param + 24) = (int)max;
-    int result = 0;
-    return result;
+    *(int*)((nint)param + 24) = (int)(maxLength != 0u ? maxLength : length);
+    return 0;
   }
 
   internal static unsafe int paramSetMemoryAddress(DskParam* param, void* value, uint memSpaceId, byte usage)
@@ -916,17 +739,15 @@ internal partial class Module1
     *(int*)((nint)address + 8) = (int)spaceId;
     *(long*)address = 0L;
     *(int*)address = (int)value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   internal static unsafe int paramSetHandle(DskParam* param, void* value, byte usage)
   {
-    *(short*)param = (short)29;
+    *(short*)param = 29;
     *(sbyte*)((nint)param + 2) = (sbyte)usage;
     *(int*)((nint)param + 8) = (int)value;
-    int result = 0;
-    return result;
+    return 0;
   }
 
   /// <summary>
@@ -998,59 +819,32 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int* MinPointer(int* _Left, int* _Right)
   {
-    int* smaller;
-    if (*_Right < *_Left)
-    {
-      smaller = _Right;
-    }
-    else
-    {
-      smaller = _Left;
-    }
-    return smaller;
+    return *_Right < *_Left ? _Right : _Left;
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool HasDllMainReason()
   {
-    int flag;
     // uint.MaxValue is the value meaning no reason has been recorded.
-    if (__native_dllmain_reason != uint.MaxValue)
-    {
-      flag = 1;
-    }
-    else
-    {
-      flag = 0;
-    }
-    return (byte)flag != 0;
+    return __native_dllmain_reason != uint.MaxValue;
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool IsProcessAttach()
   {
-    return (byte)(__native_dllmain_reason == 1u ? 1 : 0) != 0;
+    return __native_dllmain_reason == 1u;
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool IsProcessDetach()
   {
-    return (byte)(__native_dllmain_reason == 0u ? 1 : 0) != 0;
+    return __native_dllmain_reason == 0u;
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool HasVcclritReason()
   {
-    int flag;
-    if (__native_vcclrit_reason != uint.MaxValue)
-    {
-      flag = 1;
-    }
-    else
-    {
-      flag = 0;
-    }
-    return (byte)flag != 0;
+    return __native_vcclrit_reason != uint.MaxValue;
   }
 
   /// <summary>
@@ -1060,29 +854,11 @@ internal partial class Module1
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool ShouldSkipNativeInit()
   {
-    int hasDllMain;
-    if (__native_dllmain_reason != uint.MaxValue)
-    {
-      hasDllMain = 1;
-    }
-    else
-    {
-      hasDllMain = 0;
-    }
-    if ((byte)hasDllMain == 0)
+    if (__native_dllmain_reason == uint.MaxValue)
     {
       return true;
     }
-    int hasVcclrit;
     if (__native_vcclrit_reason != uint.MaxValue)
-    {
-      hasVcclrit = 1;
-    }
-    else
-    {
-      hasVcclrit = 0;
-    }
-    if ((byte)hasVcclrit != 0)
     {
       return true;
     }
@@ -1100,18 +876,9 @@ internal partial class Module1
   [return:MarshalAs(UnmanagedType.U1)]
   internal static bool IsStartupPending()
   {
-    bool pending;
     // && binds tighter than ||, so the startup-state test applies only to the HasDllMainReason()
     // branch.
-    if (IsDefaultDomain() && !DefaultDomainInitialized || HasDllMainReason() && !NativeStarted && ((int)__native_startup_state == 0))
-    {
-      pending = true;
-    }
-    else
-    {
-      pending = false;
-    }
-    return pending;
+    return IsDefaultDomain() && !DefaultDomainInitialized || HasDllMainReason() && !NativeStarted && (__native_startup_state == __enative_startup_state.__uninitialized);
   }
 
   [return:MarshalAs(UnmanagedType.U1)]
@@ -1137,22 +904,22 @@ internal partial class Module1
 
   internal static void ResetExitState()
   {
-    ExitState = (CrtImplementationDetails.Progress.State)0;
+    ExitState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetInitState()
   {
-    InitState = (CrtImplementationDetails.Progress.State)0;
+    InitState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetRegistrationState()
   {
-    RegistrationState = (CrtImplementationDetails.Progress.State)0;
+    RegistrationState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetUnloadState()
   {
-    UnloadState = (CrtImplementationDetails.Progress.State)0;
+    UnloadState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static unsafe void ReportDefaultDomainInitFailure(CrtImplementationDetails.LanguageSupport* languageSupport)
@@ -1186,7 +953,7 @@ internal partial class Module1
     if (CRuntimeStarted)
     {
       _cexit();
-      __native_startup_state = (__enative_startup_state)0;
+      __native_startup_state = __enative_startup_state.__uninitialized;
       CRuntimeStarted = false;
     }
     NativeStarted = false;
@@ -1205,7 +972,7 @@ internal partial class Module1
       // the caller that brings AppDomainCount down to zero.
       bool lastUser = System.Threading.Interlocked.Decrement(ref AppDomainCount) == 0;
       _app_exit_callback();
-      if ((byte)(lastUser ? 1 : 0) != 0)
+      if (lastUser)
       {
         OnLastAppDomainExit();
       }
@@ -1277,7 +1044,7 @@ internal partial class Module1
       {
         CleanupAfterFailure(languageSupport, null);
       }
-      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)languageSupport), (Exception)null);
+      ThrowModuleLoadException(GetGcHandleTarget((GcHandleCell*)languageSupport), null);
     }
   }
 
@@ -1297,7 +1064,7 @@ internal partial class Module1
   {
     // Allocates a handle with a null target; SetGcHandleTarget fills it in later. The cell holds
     // the handle as a 32-bit value.
-    System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+    System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
     *(int*)cell = (int)handle.ToPointer();
     return cell;
   }
@@ -1316,7 +1083,7 @@ internal partial class Module1
   {
     System.IntPtr pointer = new System.IntPtr(*(int*)cell);
     System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
-    handle.Target = (object)target;
+    handle.Target = target;
     return cell;
   }
 
@@ -1348,9 +1115,8 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_m()
   {
-    bool expected = true;
     int result = 0;
-    if (EnsureAtExitInitialized() == expected)
+    if (EnsureAtExitInitialized())
     {
       // 128 bytes hold 32 function pointers of 4 bytes each, which matches the size of 32 set just
       // below. Begin and end start equal, so the list is empty.
@@ -1368,8 +1134,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_app_domain()
   {
-    bool expected = true;
-    if (EnsureAtExitInitialized() == expected)
+    if (EnsureAtExitInitialized())
     {
       // Same layout as _initatexit_m: 128 bytes give 32 four-byte entries. Unlike that method,
       // this one returns 1 even when at-exit setup fails.
