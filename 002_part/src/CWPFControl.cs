@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -35,21 +34,15 @@ public unsafe bool AccessXamlMembers(string name, object source,
 {
     PropertyInfo    propItem = null;
     MethodInfo      methItem = null;
-    PropertyInfo    selectedProp = null;
     MethodInfo      selectedMethod = null;
     ParameterInfo[] methParams=null;
     ParameterInfo[] propParams=null;
     object          resultItem = null;
     FrameworkElement srcUIElemt = null;
-    IEnumerable     srcChildren = null;
-    IEnumerator     childEnumerator = null;
-    object          currItem = null;
     object[]        methodParams;
     MethodInfo[]    methodAr=null;
     int             nParams;
-    bool succeeded;
     bool    foundMeth;
-    Exception exc = null;
 
     resultItem = null;
 
@@ -73,7 +66,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
                 nextIndx < @params.Length)
             {
                 *result = 14250;
-                *((string*)failedItem) = name;
+                *failedItem = name;
             }
             return true;
         }
@@ -89,8 +82,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
             selectedMethod = source.GetType().GetMethod(name);
         }
         catch (Exception excp) {
-            exc = excp;
-            if (exc.GetType() == typeof(System.Reflection.AmbiguousMatchException))
+            if (excp.GetType() == typeof(System.Reflection.AmbiguousMatchException))
                 foundMeth = true;
         }
 
@@ -175,7 +167,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
                 if (@params == null || nextIndx >= @params.Length)
                 {
                     *result = 14251;
-                    *((string *)failedItem) = name;
+                    *failedItem = name;
                     return true;
                 }
             }
@@ -192,7 +184,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
                         nextIndx < @params.Length)
                     {
                         *result = 14250;
-                        *((string *)failedItem) = name;
+                        *failedItem = name;
                     }
                     return true;
                 }
@@ -225,13 +217,13 @@ public unsafe bool AccessXamlMembers(string name, object source,
         else
         {
             *result = 14247;
-            *((string *)failedItem) = name;
+            *failedItem = name;
             return true;
         }
     }
     else if (nextIndx > 0)
     {
-        *((string*)failedItem) = name;
+        *failedItem = name;
         return false;
     }
 
@@ -241,26 +233,14 @@ public unsafe bool AccessXamlMembers(string name, object source,
     if (source.GetType().IsSubclassOf(typeof(FrameworkElement)))
     {
         srcUIElemt = (FrameworkElement)source;
-        srcChildren = LogicalTreeHelper.GetChildren(srcUIElemt);
-        childEnumerator = srcChildren.GetEnumerator();
-        try
+        foreach (object currItem in LogicalTreeHelper.GetChildren(srcUIElemt))
         {
-            while(childEnumerator.MoveNext())
+            if (AccessXamlMembers(name, currItem, @params, nextIndx,
+                                    setVal,
+                                    pRetn, result, failedItem) || *result != 0)
             {
-                currItem = childEnumerator.Current;
-                if (AccessXamlMembers(name, currItem, @params, nextIndx,
-                                        setVal,
-                                        pRetn, result, failedItem) || *result != 0)
-                {
-                    return true;
-                }
+                return true;
             }
-        }
-        finally
-        {
-            IDisposable disposable = childEnumerator as IDisposable;
-            if (disposable != null)
-                disposable.Dispose();
         }
     }
     return false;
@@ -273,7 +253,7 @@ public unsafe bool AccessXamlMembers(string name, object source,
 /// </summary>
 public void DestroyWindow()
 {
-    int      count;
+    int      last;
     EventInfo eventInfo=null;
     FrameworkElement eventObj=null;
 
@@ -284,16 +264,16 @@ public void DestroyWindow()
 
     if (m_eventSourceList != null) {
         while (m_eventSourceList.Count > 0) {
-            count = (int)m_eventSourceList.Count - 1;
-            eventObj = m_eventSourceList[(int)count];
-            eventInfo = eventObj.GetType().GetEvent(m_eventNameList[(int)count]);
+            last = m_eventSourceList.Count - 1;
+            eventObj = m_eventSourceList[last];
+            eventInfo = eventObj.GetType().GetEvent(m_eventNameList[last]);
             if (eventInfo != null) {
-                eventInfo.RemoveEventHandler(eventObj, m_delegateList[(int)count]);
+                eventInfo.RemoveEventHandler(eventObj, m_delegateList[last]);
             }
-            m_eventSourceList.RemoveAt((int)count);
-            m_eventNameList.RemoveAt((int)count);
-            m_methodList.RemoveAt((int)count);
-            m_delegateList.RemoveAt((int)count);
+            m_eventSourceList.RemoveAt(last);
+            m_eventNameList.RemoveAt(last);
+            m_methodList.RemoveAt(last);
+            m_delegateList.RemoveAt(last);
         }
     }
 }
@@ -334,8 +314,7 @@ public JadeDotNet.CDotNetControl hostedCtrl
 {
     get
     {
-        JadeDotNet.CDotNetControl _returnValue = m_hostedCtrl;
-        return _returnValue;
+        return m_hostedCtrl;
     }
     set
     {
@@ -345,27 +324,22 @@ public JadeDotNet.CDotNetControl hostedCtrl
 
 public int GetId()
 {
-    int _returnValue = m_jadeId;
-    return _returnValue;
+    return m_jadeId;
 }
 
 public bool designMode
 {
-    get { bool _returnValue = m_designMode; return _returnValue; }
+    get { return m_designMode; }
     set { m_designMode = value; }
 }
 
 protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)
 {
-    FrameworkElement fEle = null;
-
     // The base handler runs first, and the wheel event is then passed on through
     // SendLogicalWithName. The returned element is not used.
     base.OnPreviewMouseWheel(e); 
 
-    fEle = SendLogicalWithName(e.OriginalSource);
-
-    return;
+    SendLogicalWithName(e.OriginalSource);
 }
 
 public CWPFControl(int jadeId)
@@ -392,8 +366,7 @@ public CWPFSafeHandle()
 public override bool IsInvalid
 {
     get {
-        bool _returnValue = false;
-        return _returnValue;
+        return false;
     }
 }
 
@@ -404,8 +377,7 @@ public virtual void SetMyHandle(System.IntPtr handle)
 
 protected override bool ReleaseHandle()
 {
-    bool _returnValue = true;
-    return _returnValue;
+    return true;
 }
 
 }   /* End Class CWPFSafeHandle */
