@@ -41,9 +41,6 @@ namespace BrasaTec.Common.Network {
     public bool EnableTls12 = true;
     public bool EnableTls13 = false;
 
-    // TLS 1.3 flag value, not defined by the SslProtocols enum of older frameworks
-    internal const SslProtocols SslProtocolsTls13 = (SslProtocols)12288;
-
     /// <summary>
     /// Whether the port test returns an error.
     /// </summary>
@@ -348,10 +345,10 @@ namespace BrasaTec.Common.Network {
       }
 
       if (EnableTls13) {
-        enabledSslProtocols |= SslProtocolsTls13;
+        enabledSslProtocols |= SslProtocols.Tls13;
       }
       else { // 'remove flag'
-        enabledSslProtocols &= ~SslProtocolsTls13;
+        enabledSslProtocols &= ~SslProtocols.Tls13;
       }
 
       return enabledSslProtocols;
