@@ -81,13 +81,4 @@ namespace BrasaTec.Common
 
 		public static string GetApplicationDirectory => AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 	}
-
-	public static class ApplicationX
-	{
-		/// <summary>
-		/// The running program's path, as Application.ExecutablePath gives it, without needing a
-		/// Windows Forms application.
-		/// </summary>
-		public static string ExecutablePath => Assembly.GetEntryAssembly()?.Location ?? Process.GetCurrentProcess().MainModule.FileName;
-	}
 }

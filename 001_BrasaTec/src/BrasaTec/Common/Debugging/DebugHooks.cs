@@ -192,7 +192,7 @@ namespace BrasaTec.Common.Debugging
                 appDataPath.CreateDirectory(); //make sure directory exists
             }
             LogsPath = appDataPath;
-            var appname = Path.GetFileNameWithoutExtension(ApplicationX.ExecutablePath);
+            var appname = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
             _debugFilePath = appDataPath.GetChildPath(appname + hashPostfix + ".log");
             _traceFilePath = appDataPath.GetChildPath(appname + hashPostfix + "-trace.log");
             // A listener from an earlier call releases its file before it is replaced.
