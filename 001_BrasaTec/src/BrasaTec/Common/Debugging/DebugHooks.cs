@@ -23,11 +23,11 @@ namespace BrasaTec.Common.Debugging
         {
             try
             {
-                var f = System.Reflection.Assembly.GetExecutingAssembly();
-                var v = FileVersionInfo.GetVersionInfo((f.Location));
+                var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+                var versionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
                 // If the version cannot be read, the version stays empty and construction
                 // continues.
-                _fileVersion = v.FileVersion ?? string.Empty;
+                _fileVersion = versionInfo.FileVersion ?? string.Empty;
             }
             catch (Exception) { }
             SetupLogDirectory();
@@ -120,8 +120,7 @@ namespace BrasaTec.Common.Debugging
         internal static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             Instance.DebugState = true;
-            Exception exception;
-            exception = exception = (Exception)e.ExceptionObject;
+            var exception = (Exception)e.ExceptionObject;
             // Strips a fixed source-path prefix from the exception text, so the log and the dialog
             // show shorter, relative file paths.
             var debugInfo = exception.ExceptionTree().Replace("S:\\GitLab\\CSharp\\", string.Empty);
@@ -217,7 +216,7 @@ namespace BrasaTec.Common.Debugging
         {
             // Uses LogsPath, so SetupLogDirectory must have run first. The constructor always runs
             // it.
-            var filepath = Path.Combine(LogsPath, $"BrasaTec.NET.log");
+            var filepath = Path.Combine(LogsPath, "BrasaTec.NET.log");
             // The logger-wide Information minimum is applied before the sink's Verbose
             // restriction, so Verbose and Debug events are dropped. This includes those from
             // LogVerbose and LogDebug.
