@@ -35,10 +35,10 @@ public static class Locale
 			return true;
 		if (locales.ContainsKey(currentLocaleInt))
 		{
-			string schoolLocale = locales[currentLocaleInt];
+			string currentLocaleName = locales[currentLocaleInt];
 			// An expected locale that is absent from the table is shown by its number.
-			string envVarLocale = locales.ContainsKey(verifyLocale) ? locales[verifyLocale] : $"{verifyLocale}";
-			System.Windows.Forms.MessageBox.Show("Error verifying Lang ID: " + envVarLocale + "\nThe current locale is detected as " + schoolLocale + "\nPlease fix your locale in the Regional Settings Control Panel before continuing.");
+			string expectedLocaleName = locales.ContainsKey(verifyLocale) ? locales[verifyLocale] : $"{verifyLocale}";
+			System.Windows.Forms.MessageBox.Show("Error verifying Lang ID: " + expectedLocaleName + "\nThe current locale is detected as " + currentLocaleName + "\nPlease fix your locale in the Regional Settings Control Panel before continuing.");
 		}
 		else
 			System.Windows.Forms.MessageBox.Show("Missing the locale translation.\nPlease contact support and let them know.\nLang ID: " + $"{currentLocaleInt}");
@@ -67,8 +67,8 @@ public static class Locale
 			if (!locales.ContainsKey(currentLocaleInt))
 				return string.Format(System.Globalization.CultureInfo.CurrentCulture, "Missing the locale translation.\nLang ID: {0}", $"{currentLocaleInt}");
 
-			string schoolLocale = locales[currentLocaleInt];
-			return "The current locale is detected as " + schoolLocale;
+			string currentLocaleName = locales[currentLocaleInt];
+			return "The current locale is detected as " + currentLocaleName;
 		}
 	}
 
