@@ -19,7 +19,7 @@ namespace BrasaTec.Common.Service
 		public WindowsServices()
 		{
 			this._serviceCount = 0;
-			this.Services = this.Services = new Dictionary<string, ServiceControllerX>();
+			this.Services = new Dictionary<string, ServiceControllerX>();
 		}
 
 		public WindowsServices(List<string> serviceExeList) : this()
