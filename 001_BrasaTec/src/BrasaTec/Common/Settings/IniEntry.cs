@@ -198,14 +198,14 @@ namespace BrasaTec.Common.Settings
 		/// The parameter is compared as a maximum despite its name; an unset key counts as above
 		/// it.
 		/// </summary>
-		public bool AboveMax(long minValue)
+		public bool AboveMax(long maxValue)
 		{
 
 			if (!IsSetValue())
 				return true;
 
 			var readMemory = (ExistingValue ?? string.Empty).ConvertMemoryStringToLong();
-			return (readMemory > minValue);
+			return (readMemory > maxValue);
 		}
 
 	}
