@@ -13,8 +13,7 @@ namespace BrasaTec.Common.Settings
 		{
 			if (certificateDetails?.Certificate?.Thumbprint != null)
 			{
-				bool hasPrivateKey;
-				return CertUtil.HasMyCertificateInstalled(StoreLocation.LocalMachine, certificateDetails.Certificate.Thumbprint, out hasPrivateKey);
+				return CertUtil.HasMyCertificateInstalled(StoreLocation.LocalMachine, certificateDetails.Certificate.Thumbprint, out _);
 			}
 			return false;
 		}
@@ -41,10 +40,8 @@ namespace BrasaTec.Common.Settings
 			{
 				x509Store = new X509Store(storeName, storeLocation);
 				x509Store.Open(OpenFlags.ReadOnly);
-				X509Certificate2Enumerator certificates = x509Store.Certificates.GetEnumerator();
-				while (certificates.MoveNext())
+				foreach (X509Certificate2 current in x509Store.Certificates)
 				{
-					X509Certificate2 current = certificates.Current;
 					if (string.Equals(thumbprint, current.Thumbprint, System.StringComparison.InvariantCultureIgnoreCase))
 					{
 						HasPrivateKey = current.HasPrivateKey;
@@ -68,8 +65,7 @@ namespace BrasaTec.Common.Settings
 
 		public static bool HasRootCertificateInstalled(StoreLocation storeLocation, string thumbprint)
 		{
-			bool hasPrivateKey;
-			return CertUtil.HasCertificateInstalled(StoreName.Root, storeLocation, thumbprint, out hasPrivateKey);
+			return CertUtil.HasCertificateInstalled(StoreName.Root, storeLocation, thumbprint, out _);
 		}
 
 		public static bool HasMyCertificateInstalled(StoreLocation storeLocation, string thumbprint, out bool HasPrivateKey)
